@@ -1,0 +1,123 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ModalAdmin : MonoBehaviour
+{
+    LoginClientViewModel ColaboradorLogin = new LoginClientViewModel();
+    [SerializeField] private Campo Rut_field;
+    [SerializeField] private Campo Password_field;
+
+    private string warning;
+
+    [Header("Eventos")]
+    [Space]
+    public GameEventStringSO Modal;
+
+    private int TipoValidacion = 10;
+    /*
+     Tipo de permisos 10 Generico
+    Tipo 1 Menu de retiro
+    Tipo 2 Descuento en valor
+    */
+
+
+    [SerializeField] private TMP_InputField passwordInputField; // Referencia al campo de contraseña
+    [SerializeField] private Toggle showPasswordToggle;       // Referencia al toggle
+
+    const string LastRutKey = "LastValidRut"; // Clave para guardar el último RUT válido
+
+    public void ValidarRetiro()
+    {
+        TipoValidacion = 1;
+    }
+    public void ValidarDescuentoEnValor()
+    {
+        TipoValidacion = 2;
+    }
+    public void ValidarOtros()
+    {
+        TipoValidacion = 10;
+    }
+
+    private void OnEnable()
+    {
+        // Configurar el toggle y el evento para cambiar la visibilidad de la contraseña
+        showPasswordToggle.isOn = passwordInputField.contentType != TMP_InputField.ContentType.Password;
+        showPasswordToggle.onValueChanged.AddListener(OnToggleValueChanged);
+
+        if (PlayerPrefs.HasKey(LastRutKey))
+        {
+            string savedRut = PlayerPrefs.GetString(LastRutKey);
+            Rut_field.SetInput(savedRut);
+        }
+        Password_field.SetInput("");
+    }
+
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Return)) //Enter del teclado normal
+        {
+            Login();
+        }
+    }
+
+    public bool ValidarCredenciales()
+    {
+
+        bool bandera = true;
+        warning = "Revisar los siguientes valores : ";
+
+
+        string aux = Rut_field.GetInput();
+        string aux2 = Password_field.GetInput();
+
+        if (aux != "" && Rut.ValidaRut(aux))
+        {
+            ColaboradorLogin.rut = aux;
+            PlayerPrefs.SetString(LastRutKey, aux);
+            PlayerPrefs.Save();
+        }
+        else
+        {
+            warning += " Rut,";
+            bandera = false;
+        }
+
+        if (!string.IsNullOrEmpty(aux2))
+        { ColaboradorLogin.password = aux2; }
+        else 
+        { 
+            warning += " Ingrese su clave de acceso,";
+            bandera = false;
+        }
+
+        return bandera;
+    }
+
+    public void Login()
+    {
+
+        if (ValidarCredenciales())
+        {
+            ApiController.Instance.ValidarAdministrador(ColaboradorLogin,TipoValidacion);
+        }
+        else
+        {
+            warning = warning.Substring(0,warning.Length - 1);//Le quita la última letra, que en caso de haber más warnings sería la coma.
+            warning += "."; //Le añado un punto en vez de la coma.
+            Modal.Raise(warning);
+        }
+    }
+
+    // Método para manejar el cambio en el toggle
+    private void OnToggleValueChanged(bool isOn)
+    {
+        // Cambiar el tipo de contenido del campo de contraseña
+        passwordInputField.contentType = isOn ? TMP_InputField.ContentType.Standard : TMP_InputField.ContentType.Password;
+
+        // Forzar actualización visual del campo de contraseña
+        passwordInputField.ForceLabelUpdate();
+    }
+
+}
