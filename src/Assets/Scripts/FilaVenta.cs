@@ -1,20 +1,11 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
-public class FilaVenta : MonoBehaviour
+// Fila de un pago del día: la fila del mes más la hora, los comprobantes y el documento.
+public class FilaVenta : FilaVentaMes
 {
-    public TMP_Text Numero;
     public TMP_Text Hora;
     public TMP_Text Comprobantes;
-    public TMP_Text TotalEfectivo;
-    public TMP_Text TotalDebito;
-    public TMP_Text TotalCredito;
-    public TMP_Text TotalTranferencias;
-    public TMP_Text TotalCtaCorriente;
-    public TMP_Text TotalCheque;
-    public TMP_Text TotalGeneral;
-    [SerializeField] public Image Background;
 
     [SerializeField] private GameEventIntSO SeleccionarDocumento;
 

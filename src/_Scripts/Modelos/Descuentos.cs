@@ -40,9 +40,8 @@ public class DescuentoServicioViewModel
     public string DescripcionServicio { get; set; }
 }
 
-public class DescuentoActivoProductoViewModel
+public class DescuentoActivoViewModel
 {
-    public int IdDescuentoProducto { get; set; }
     public int IdDescuento { get; set; }
     public string NombreDescuento { get; set; }
     public float PorcentajeDescuento { get; set; }
@@ -73,36 +72,22 @@ public class ViewModelDescuentoSucursal
     public bool SinTermino { get; set; }
 }
 
-public class CrearDescuentoYRelacionarProductoViewModel
+public class CrearDescuentoYRelacionarProductoViewModel : ViewModelDescuentoSucursal
 {
-    public int IdSucursal { get; set; }
     public int IdProducto { get; set; }
-    public string NombreDescuento { get; set; }
-    public float PorcentajeDescuento { get; set; }
-    public DateTime? FechaInicio { get; set; }
-    public DateTime? FechaTermino { get; set; }
-    public bool SinTermino { get; set; }
 }
 
-public class CrearDescuentoYRelacionarServicioViewModel
+public class CrearDescuentoYRelacionarServicioViewModel : ViewModelDescuentoSucursal
 {
-    public int IdSucursal { get; set; }
     public int IdServicio { get; set; }
-    public string NombreDescuento { get; set; }
-    public float PorcentajeDescuento { get; set; }
-    public DateTime? FechaInicio { get; set; }
-    public DateTime? FechaTermino { get; set; }
-    public bool SinTermino { get; set; }
 }
 
-public class DescuentoActivoServicioViewModel
+public class DescuentoActivoProductoViewModel : DescuentoActivoViewModel
+{
+    public int IdDescuentoProducto { get; set; }
+}
+
+public class DescuentoActivoServicioViewModel : DescuentoActivoViewModel
 {
     public int IdDescuentoServicio { get; set; }
-    public int IdDescuento { get; set; }
-    public string NombreDescuento { get; set; }
-    public float PorcentajeDescuento { get; set; }
-    public DateTime FechaInicio { get; set; }
-    public DateTime FechaTermino { get; set; }
-    public bool SinTermino { get; set; }
-    public DateTime FechaModificacion { get; set; }
 }
