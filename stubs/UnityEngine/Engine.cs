@@ -59,7 +59,7 @@ namespace UnityEngine
             {
                 RunFrame();
                 n++;
-                if (Corrutinas.Count > 0 && Corrutinas.All(c => c.espera is AsyncOperation op && !op.isDone)) Thread.Sleep(1);
+                if (PorDestruir.Count == 0 && !Corrutinas.Any(Lista)) Thread.Sleep(1);
             } while (Busy && n < maxFrames);
             return n;
         }

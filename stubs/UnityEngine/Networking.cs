@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 
 namespace UnityEngine.Networking
 {
@@ -60,7 +60,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operacion = new UnityWebRequestAsyncOperation { webRequest = this };
-            Task.Run(() =>
+            new Thread(() =>
             {
                 try { Enviar(); }
                 catch (Exception e) { error = e.Message; }
@@ -69,7 +69,7 @@ namespace UnityEngine.Networking
                     terminado = true;
                     operacion.isDone = true;
                 }
-            });
+            }) { IsBackground = true }.Start();
             return operacion;
         }
 
