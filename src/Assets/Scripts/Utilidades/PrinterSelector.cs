@@ -229,6 +229,14 @@ public class PrinterSelector : MonoBehaviour
         }
     }
 
+    public void ImprimirFlejeProducto()
+    {
+        if (ProductoSeleccionado != null)
+        {
+            ImprimCodigo(ProductoSeleccionado.DescripcionProducto, ProductoSeleccionado.CodigoInterno);
+        }
+    }
+
     public void ImprimirVoucherEnCodigo()
     {
         if (DataManager.Instance.documentoParaImpresion != null)
