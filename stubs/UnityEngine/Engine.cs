@@ -26,7 +26,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> vivos = new List<MonoBehaviour>();
         static readonly Dictionary<string, MethodInfo> metodos = new Dictionary<string, MethodInfo>();
 
-        public static int frameCount { get; private set; }
+        static int frameCount;
 
         /// <summary>True while a coroutine runs (a request waits in it) or an object waits for its Destroy.</summary>
         public static bool Busy => Corrutinas.Count > 0 || PorDestruir.Count > 0;

@@ -9,15 +9,11 @@ using System.Threading;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public abstract class DownloadHandler : IDisposable
     {
         internal byte[] datos = new byte[0];
-        public byte[] data => datos;
         public string text => Encoding.UTF8.GetString(datos);
         public void Dispose() => datos = new byte[0];
     }
@@ -27,7 +23,6 @@ namespace UnityEngine.Networking
     public abstract class UploadHandler : IDisposable
     {
         internal byte[] datos;
-        public byte[] data => datos;
         public void Dispose() => datos = null;
     }
 
@@ -39,15 +34,11 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         readonly Dictionary<string, string> cabeceras = new Dictionary<string, string>();
-        volatile bool terminado;
 
         public string url { get; set; }
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public long responseCode { get; private set; }
-        public string error { get; private set; }
-        public bool isDone => terminado;
 
         public UnityWebRequest(string url, string method)
         {
@@ -59,16 +50,12 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var operacion = new UnityWebRequestAsyncOperation { webRequest = this };
+            var operacion = new UnityWebRequestAsyncOperation();
             new Thread(() =>
             {
                 try { Enviar(); }
-                catch (Exception e) { error = e.Message; }
-                finally
-                {
-                    terminado = true;
-                    operacion.isDone = true;
-                }
+                catch (Exception) { } // no answer: the text stays empty, as in Unity
+                finally { operacion.isDone = true; }
             }) { IsBackground = true }.Start();
             return operacion;
         }
@@ -82,17 +69,16 @@ namespace UnityEngine.Networking
                 if (c.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) pedido.ContentType = c.Value;
                 else pedido.Headers[c.Key] = c.Value;
             }
-            byte[] cuerpo = uploadHandler?.data;
+            byte[] cuerpo = uploadHandler?.datos;
             if (cuerpo != null && cuerpo.Length > 0)
                 using (Stream s = pedido.GetRequestStream()) s.Write(cuerpo, 0, cuerpo.Length);
             HttpWebResponse respuesta;
             try { respuesta = (HttpWebResponse)pedido.GetResponse(); }
-            catch (WebException e) when (e.Response is HttpWebResponse r) { respuesta = r; error = "HTTP/1.1 " + (int)r.StatusCode; }
+            catch (WebException e) when (e.Response is HttpWebResponse r) { respuesta = r; }
             using (respuesta)
             using (var ms = new MemoryStream())
             {
                 respuesta.GetResponseStream().CopyTo(ms);
-                responseCode = (long)respuesta.StatusCode;
                 if (downloadHandler != null) downloadHandler.datos = ms.ToArray();
             }
         }

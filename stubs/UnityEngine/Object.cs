@@ -12,8 +12,6 @@ namespace UnityEngine
     {
         public virtual string name { get; set; }
 
-        public override string ToString() => name + " (" + GetType().Name + ")";
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             GameObject origen = original is Component c ? c.gameObject : (GameObject)(Object)original;
@@ -58,7 +56,6 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        public T GetComponent<T>() => go.GetComponent<T>();
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
     }
 
@@ -69,8 +66,6 @@ namespace UnityEngine
         [NonSerialized] internal bool despierto, iniciado, destruido;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.IniciarCorrutina(this, routine);
-
-        public void StopAllCoroutines() => Engine.Corrutinas.RemoveAll(c => c.dueno == this);
     }
 
     public class ScriptableObject : Object
@@ -99,7 +94,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)componentes[0];
-        public GameObject gameObject => this;
         public bool activeSelf => activo;
         public bool activeInHierarchy => activo && !destruido && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
