@@ -2,29 +2,28 @@
 using System;
 using System.Collections.Generic;
 
-public class PagosPorCajaYDiaViewModel
+// Importes por medio de pago.
+public class ImportesPorMedioDePago
+{
+    public decimal Efectivo { get; set; }
+    public decimal TarjetaCredito { get; set; }
+    public decimal TarjetaDebito { get; set; }
+    public decimal TransferenciaBancaria { get; set; }
+    public decimal Cheque { get; set; }
+    public decimal CuentaCorriente { get; set; }
+}
+
+public class PagosPorCajaYDiaViewModel : ImportesPorMedioDePago
 {
     public int IdDocumento { get; set; }
     public DateTime FechaHoraPago { get; set; }
     public string NumerosComprobante { get; set; }
-    public decimal Efectivo { get; set; }
-    public decimal TarjetaCredito { get; set; }
-    public decimal TarjetaDebito { get; set; }
-    public decimal TransferenciaBancaria { get; set; }
-    public decimal Cheque { get; set; }
-    public decimal CuentaCorriente { get; set; }
     public decimal TotalPagado { get; set; }
 }
 
-public class TotalesRecaudadosPorDiaViewModel
+public class TotalesRecaudadosPorDiaViewModel : ImportesPorMedioDePago
 {
     public DateTime Fecha { get; set; }
-    public decimal Efectivo { get; set; }
-    public decimal TarjetaCredito { get; set; }
-    public decimal TarjetaDebito { get; set; }
-    public decimal TransferenciaBancaria { get; set; }
-    public decimal Cheque { get; set; }
-    public decimal CuentaCorriente { get; set; }
     public decimal TotalRecaudado { get; set; }
 }
 
