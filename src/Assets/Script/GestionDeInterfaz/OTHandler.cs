@@ -15,7 +15,6 @@ public class OTHandler : MonoBehaviour
     [SerializeField] private TMP_Text ClienteText;
     [SerializeField] private TMP_Text AvisoCambiosText;
 
-    public bool HayCambiosSinGuardar { get; private set; }
     private int tareasPendientes;
 
     public void CargarOT(int idOT)
@@ -37,7 +36,6 @@ public class OTHandler : MonoBehaviour
         EstadoText.text = "Estado : " + ot.IdEstadoOT;
         PatenteText.text = "Patente : " + ot.PatenteVehiculo;
         ClienteText.text = "Cliente : " + ot.RutCliente + " " + ot.NombreCliente;
-        HayCambiosSinGuardar = false;
         AvisoCambiosText.text = "";
 
         CompletarTarea();
@@ -46,7 +44,6 @@ public class OTHandler : MonoBehaviour
 
     public void CambiosSinGuardar()
     {
-        HayCambiosSinGuardar = true;
         AvisoCambiosText.text = "Cambios sin guardar";
     }
 
