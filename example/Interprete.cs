@@ -22,13 +22,14 @@ public class Interprete
     {
         string[] partes = linea.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         int igual = linea.IndexOf(" = ", StringComparison.Ordinal);
+        bool json = partes.Length > 1 && "{[".IndexOf(partes[1][0]) >= 0;
         try
         {
             if (partes.Length == 0 || partes[0].StartsWith("#")) return;
             if (igual > 0) Asignar(linea.Substring(0, igual).Trim(), linea.Substring(igual + 3).Trim());
             else if (partes[0] == "tecla") Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), partes[1]));
             else if (partes[0] == "ver") Ver(Resolver(partes[1]));
-            else Llamar(partes[0], partes.Skip(1).ToArray());
+            else Llamar(partes[0], json ? new[] { linea.Substring(linea.IndexOf(partes[1], StringComparison.Ordinal)) } : partes.Skip(1).ToArray());
         }
         catch (Exception e)
         {
@@ -118,11 +119,12 @@ public class Interprete
         throw new MissingMethodException(o.GetType().Name, nombre);
     }
 
-    // Un texto al tipo pedido; si no se puede, es la ruta de un objeto de la escena.
+    // Un texto al tipo pedido (un objeto o una lista, en JSON); si no se puede, es la ruta de un objeto de la escena.
     object Convertir(string texto, Type t)
     {
         Type b = Nullable.GetUnderlyingType(t) ?? t;
         if (b == typeof(string)) return texto;
+        if ("{[".IndexOf(texto[0]) >= 0) return JsonConvert.DeserializeObject(texto, t);
         try
         {
             if (b.IsEnum) return Enum.Parse(b, texto);
