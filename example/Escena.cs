@@ -201,6 +201,7 @@ public class Escena
         {
             facturas.ListarFacturas();
             facturas.UpdateValorTotalStock();
+            facturas.PanelCargaFactura.SetActive(false);
         });
         Al("OrdenesRecibidas", C<ListasOTHandler>().ActualizarListaOrdenes);
         Al("OrdenDeTrabajoRecibida", C<OTHandler>().MostrarOT);

@@ -142,6 +142,7 @@ public class EscenaTests
         Assert.Contains("fila: 1 | 3350 | Distribuidora Filtros Chile Ltda. | 3.650 | 6 |", s);
         Assert.Contains("fila: 3 | 3301 | Distribuidora Filtros Chile Ltda. | 3.500 | 24 |", s);
         Assert.Equal(3, Filas(s));
+        Assert.DoesNotContain("[PanelCargaFactura]", s);
         Assert.EndsWith("= 182.5\n", s);
     }
 
