@@ -10,7 +10,6 @@ public class OTHandler : MonoBehaviour
     public ServicioOperadorHandler ServicioOperador;
 
     [SerializeField] private TMP_Text NumeroOTText;
-    [SerializeField] private TMP_Text EstadoText;
     [SerializeField] private TMP_Text PatenteText;
     [SerializeField] private TMP_Text ClienteText;
     [SerializeField] private TMP_Text AvisoCambiosText;
@@ -33,12 +32,12 @@ public class OTHandler : MonoBehaviour
         OrdenDeTrabajo orden = DataManager.Instance.ordenConsultada;
 
         NumeroOTText.text = "N° OT : " + orden.NumeroOrden;
-        EstadoText.text = "Estado : " + ot.IdEstadoOT;
         PatenteText.text = "Patente : " + ot.PatenteVehiculo;
         ClienteText.text = "Cliente : " + ot.RutCliente + " " + ot.NombreCliente;
         AvisoCambiosText.text = "";
 
         CompletarTarea();
+        ServicioOperador.HabilitarEdicion();
         ServicioOperador.SolicitarListaDeOperadores(orden.Id);
     }
 
