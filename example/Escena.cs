@@ -166,6 +166,10 @@ public class Escena
         Boton(Prefab<FilaOrdenTrabajo>()).onClick.AddListener(Prefab<FilaOrdenTrabajo>().Seleccionar);
         Boton(Prefab<FilaServicio>()).onClick.AddListener(Prefab<FilaServicio>().Agregar);
         Boton(Prefab<FilaVenta>()).onClick.AddListener(Prefab<FilaVenta>().Seleccionar);
+        // Filas de pantallas que no están en el primer commit: sus prefabs, para sus acciones.
+        foreach (Type t in new[] { typeof(FilaCaja), typeof(FilaDescuento), typeof(FilaDescuentoProducto), typeof(FilaDescuentoSucursal),
+            typeof(FilaDescuentoSucursalPOS), typeof(FilaDocumentoFactura), typeof(FilaCategoriaReporte) })
+            Prefab(t);
     }
 
     void Al(string evento, UnityAction accion)
@@ -212,7 +216,11 @@ public class Escena
         Al("RetirosDelDiaRecibidos", C<ReporteDelDia>().SumarTotalEnRetiros);
         Al("TotalesDelMesRecibidos", C<ReporteDelMes>().ActualizarListaVentas);
         Al("RetirosDelMesRecibidos", C<ReporteDelMes>().SumarTotalEnRetiros);
-        Al("StockRotacionRecibido", C<StockNegocioHandler>().MostrarStock);
+        Al("StockRotacionRecibido", () =>
+        {
+            C<StockNegocioHandler>().MostrarStock();
+            facturas.UpdateValorTotalStock();
+        });
         Al("OnCargaScreen", () => carga.SetActive(true));
         Al("OffCargaScreen", () => carga.SetActive(false));
         registrados.Add("Modal");

@@ -98,6 +98,7 @@ public class EscenaTests
         Assert.Equal(2, s.Split('\n').Count(l => l.EndsWith("| Finalizado")));
         s = e.Correr("ListasOTHandler.ColumnTransform.4.Seleccionar", "ver ServicioOperadorHandler");
         Assert.Contains("fila: 2 | Cambio de filtro de aire | Carla Díaz | 20 min | Finalizado | deshabilitado | deshabilitado\nCambiarSupervisor: deshabilitado", s);
+        Assert.DoesNotContain("deshabilitado\n", e.Correr("ListasOTHandler.ColumnTransform.1.Seleccionar", "ver ServicioOperadorHandler.CambiarSupervisor"));
     }
 
     [Fact]
@@ -136,7 +137,7 @@ public class EscenaTests
     {
         using var e = new EscenaDePrueba();
         e.Entrar();
-        string s = e.Correr("StockNegocioHandler.SolicitarStock 1", "FacturasNegocioHandler.gameObject.SetActive true", "FacturasNegocioHandler.SolicitarFacturas 1",
+        string s = e.Correr("FacturasNegocioHandler.gameObject.SetActive true", "FacturasNegocioHandler.SolicitarFacturas 1", "StockNegocioHandler.SolicitarStock 1",
             "ver FacturasNegocioHandler", "FacturasNegocioHandler.GetDescuentosUltimaFactura");
         Assert.Contains("CostoUltimaFacturaText: 3.650\nCostoPromedioPonderadoText: 3.607\nValorEnStockText: 93.786\n", s);
         Assert.Contains("fila: 1 | 3350 | Distribuidora Filtros Chile Ltda. | 3.650 | 6 |", s);
@@ -204,8 +205,15 @@ public class EscenaTests
         string s = e.Correr("ReporteDelDia.gameObject.SetActive true", "ReporteDelDia.ventasTransform.2.onClick.Invoke",
             "FacturasNegocioHandler.gameObject.SetActive true", "FacturasNegocioHandler.SolicitarFacturas 1", "FacturasNegocioHandler.facturasContent.1.boton.onClick.Invoke",
             "DocumentosHandler.gameObject.SetActive true", "DocumentosHandler.SolicitarDocumentos", "DocumentosHandler.ColumnTransform.4.onClick.Invoke",
-            "ver DataManager.documentoParaImpresion.NumeroDocumento");
-        Assert.Equal(new[] { "Evento: FilaVenta.SeleccionarDocumento 6", "Evento: FilaFacturaProducto.VerDescuento 10" }, Avisos(s));
-        Assert.EndsWith("\n7002\n", s);
+            "ver DataManager.documentoParaImpresion.NumeroDocumento", "Prefabs.FilaCaja.SetId 1", "Prefabs.FilaCaja.Modificar",
+            "Prefabs.FilaDescuento.SetIdDescuento 2", "Prefabs.FilaDescuento.Editar", "Prefabs.FilaDescuentoProducto.SetId 3", "Prefabs.FilaDescuentoProducto.Quitar",
+            "Prefabs.FilaDescuentoProducto.Modificar", "Prefabs.FilaDescuentoSucursal.SetIdDescuento 4", "Prefabs.FilaDescuentoSucursal.Editar",
+            "Prefabs.FilaDescuentoSucursalPOS.SetIdDescuento 5", "Prefabs.FilaDescuentoSucursalPOS.AplicarDescuento", "Prefabs.FilaDocumentoFactura.SetId 6",
+            "Prefabs.FilaDocumentoFactura.Seleccionar");
+        Assert.Equal(new[] { "Evento: FilaVenta.SeleccionarDocumento 6", "Evento: FilaFacturaProducto.VerDescuento 10", "Evento: FilaCaja.modificarCaja 1",
+            "Evento: FilaDescuento.EditarDescuento 2", "Evento: FilaDescuentoProducto.QuitarDescuento 3", "Evento: FilaDescuentoProducto.ModificarDescuento 3",
+            "Evento: FilaDescuentoSucursal.EditarDescuento 4", "Evento: FilaDescuentoSucursalPOS.EditarDescuento 5",
+            "Evento: FilaDocumentoFactura.SeleccionarDocumentoFactura 6" }, Avisos(s));
+        Assert.Contains("\n7002\n", s);
     }
 }
