@@ -96,7 +96,8 @@ public class EscenaTests
 
         s = e.Correr("ServicioOperadorHandler.FinalizarServicios", "ver ServicioOperadorHandler.ItemsTransform");
         Assert.Equal(2, s.Split('\n').Count(l => l.EndsWith("| Finalizado")));
-        s = e.Correr("ListasOTHandler.ColumnTransform.4.Seleccionar", "ver ServicioOperadorHandler");
+        s = e.Correr("ServiciosHandler.PlazasDropdown.dropdown = Valparaíso", "ServiciosHandler.RecargarSucursales",
+            "ListasOTHandler.ColumnTransform.4.Seleccionar", "ver ServicioOperadorHandler");
         Assert.Contains("fila: 2 | Cambio de filtro de aire | Carla Díaz | 20 min | Finalizado | deshabilitado | deshabilitado\nCambiarSupervisor: deshabilitado", s);
         Assert.DoesNotContain("deshabilitado\n", e.Correr("ListasOTHandler.ColumnTransform.1.Seleccionar", "ver ServicioOperadorHandler.CambiarSupervisor"));
     }

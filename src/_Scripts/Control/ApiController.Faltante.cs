@@ -124,7 +124,11 @@ public partial class ApiController : MonoBehaviour
             ConsultarAPI(OBTENER_CATEGORIAS, null, Llenar(datos.categorias), null),
             ConsultarAPI(OBTENER_UBICACIONES_STOCK, null, Llenar(datos.ubicacionesStock), null),
             ConsultarAPI(OBTENER_TIPOS_SERVICIO, null, Llenar(datos.tiposServicios), TiposServicioRecibidos),
-            ConsultarAPI(OBTENER_SERVICIOS, new IdSucursalViewModel { IdSucursal = datos.Credenciales.id_sucursal }, Llenar(datos.servicios), ServiciosRecibidos)
+            ConsultarAPI(OBTENER_SERVICIOS, new IdSucursalViewModel { IdSucursal = datos.Credenciales.id_sucursal }, json =>
+            {
+                Llenar(datos.servicios)(json);
+                Llenar(datos.serviciosSucursalActual)(json);
+            }, ServiciosRecibidos)
         };
 
         datos.tareasPendientes = cargas.Length + 1;

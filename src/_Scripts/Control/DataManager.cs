@@ -40,6 +40,7 @@ public class DataManager : MonoBehaviour
     public List<UbicacionStock> ubicacionesStock = new List<UbicacionStock>();
     public List<TipoServicio> tiposServicios = new List<TipoServicio>();
     public List<Servicio> servicios = new List<Servicio>();
+    public List<Servicio> serviciosSucursalActual = new List<Servicio>();
     public List<Proveedor> proveedores = new List<Proveedor>();
 
     [Header("Consultas")]
@@ -95,7 +96,7 @@ public class DataManager : MonoBehaviour
 
     public string ObtenerNombreCategoriaPorId(int id) => categorias.FirstOrDefault(c => c.Id == id)?.NombreCategoria;
 
-    public Servicio ObtenerServicioPorId(int id) => servicios.FirstOrDefault(s => s.Id == id);
+    public Servicio ObtenerServicioPorId(int id) => serviciosSucursalActual.Concat(servicios).FirstOrDefault(s => s.Id == id);
 
     public Producto ObtenerProductoPorId(int id) => productos.FirstOrDefault(p => p.Id == id);
 }
