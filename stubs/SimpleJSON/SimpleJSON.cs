@@ -75,7 +75,7 @@ namespace SimpleJSON
 
         public JSONArray AsArray => this as JSONArray;
 
-        public static implicit operator string(JSONNode d) => d?.Value;
+        public static implicit operator string(JSONNode d) => d == null || d.IsNull ? null : d.Value;
 
         public override string ToString() => token.ToString(Formatting.None);
     }
