@@ -148,6 +148,9 @@ public class Escena
             Poner(Leer(login, "Password_field"), "inputField", clave);
         }
 
+        // Los valores que se suman son otros que el resultado del cálculo.
+        C<InpunfieldConCalculo>().valores = new[] { ScriptableObject.CreateInstance<SOFloat>(), ScriptableObject.CreateInstance<SOFloat>() };
+
         var factura = Prefab<FilaFactura>();
         factura.Cantidad_Input.onValueChanged.AddListener(factura.UpdateCantidad);
         factura.PrecioUnitario_Input.onValueChanged.AddListener(factura.UpdatePrecioUnitario);

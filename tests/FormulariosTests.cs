@@ -31,6 +31,7 @@ public class FormulariosTests
             "InpunfieldConCalculo.CalcularMontoConProcentageIngresado", "ver InpunfieldConCalculo.Monto", "InpunfieldConCalculo.valor.GetFloat",
             "InpunfieldConCalculo.Monto = 2469", "InpunfieldConCalculo.CalcularProcentageConMonto", "ver InpunfieldConCalculo.Porcentaje",
             "InpunfieldConCalculo.porcentaje = 0.1", "InpunfieldConCalculo.CalcularProcentageConDefault", "InpunfieldConCalculo.valor.GetFloat",
+            "InpunfieldConCalculo.valores.0.SetFloat 12345", "InpunfieldConCalculo.valores.1.SetFloat 1234.5", "InpunfieldConCalculo.AsignarSumatoria",
             "InpunfieldConCalculo.AsignarSumatoria", "ver InpunfieldConCalculo.Monto",
             "InpunfieldConCalculo.valorRef.SetFloat 0", "InpunfieldConCalculo.CalcularProcentageConMonto");
         Assert.Equal("Monto: 2345.6\n= 2345.55\nPorcentaje: 20\n= 1234.5\nMonto: 13579.5\n[Error] El valor de referencia es cero o negativo.\n", s);
