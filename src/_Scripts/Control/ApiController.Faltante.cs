@@ -124,11 +124,7 @@ public partial class ApiController : MonoBehaviour
             ConsultarAPI(OBTENER_CATEGORIAS, null, Llenar(datos.categorias), null),
             ConsultarAPI(OBTENER_UBICACIONES_STOCK, null, Llenar(datos.ubicacionesStock), null),
             ConsultarAPI(OBTENER_TIPOS_SERVICIO, null, Llenar(datos.tiposServicios), TiposServicioRecibidos),
-            ConsultarAPI(OBTENER_SERVICIOS, new IdSucursalViewModel { IdSucursal = datos.Credenciales.id_sucursal }, json =>
-            {
-                Llenar(datos.servicios)(json);
-                Llenar(datos.serviciosSucursalActual)(json);
-            }, ServiciosRecibidos)
+            ConsultarAPI(OBTENER_SERVICIOS, new IdSucursalViewModel { IdSucursal = datos.Credenciales.id_sucursal }, Llenar(datos.servicios, datos.serviciosSucursalActual), ServiciosRecibidos)
         };
 
         datos.tareasPendientes = cargas.Length + 1;
@@ -233,12 +229,16 @@ public partial class ApiController : MonoBehaviour
             Llenar(DataManager.Instance.retirosDelMes), RetirosDelMesRecibidos));
     }
 
-    private static Action<string> Llenar<T>(List<T> destino)
+    private static Action<string> Llenar<T>(params List<T>[] destinos)
     {
         return json =>
         {
-            destino.Clear();
-            destino.AddRange(JsonConvert.DeserializeObject<List<T>>(json));
+            List<T> lista = JsonConvert.DeserializeObject<List<T>>(json);
+            foreach (List<T> destino in destinos)
+            {
+                destino.Clear();
+                destino.AddRange(lista);
+            }
         };
     }
 
