@@ -131,23 +131,35 @@ public sealed class ServidorApi : IDisposable
                 id_descuento_servicio = t.r["id"], id_descuento = t.x["id"], nombre_descuento = t.x["nombreDescuento"], porcentaje_descuento = t.x["porcentajeDescuento"],
                 fecha_inicio = t.x["fechaInicio"], fecha_termino = t.x["fechaTermino"], id_servicio = t.i["id"], nombre_servicio = t.i["nombre"], descripcion_servicio = t.i["descripcion"]
             }))),
-            ["/api/Descuento/ObtenerDescuentosActivosPorProductoYSucursal"] = () => new JArray(Relaciones("descuentosProductos", "idProducto", "productos")
-                .Where(t => (int)t.i["id"] == N("IdProducto", "productos")).Select(t => JObject.FromObject(new
+            ["/api/Descuento/ObtenerDescuentosActivosPorProductoYSucursal"] = () => new JArray(Relaciones("descuentosProductos", "idProducto", "productos", "IdProducto")
+                .Select(t => JObject.FromObject(new
                 {
                     idDescuentoProducto = t.r["id"], idDescuento = t.x["id"], nombreDescuento = t.x["nombreDescuento"], procentajeDescuento = t.x["porcentajeDescuento"],
                     fechaInicio = t.x["fechaInicio"], fechaTermino = t.x["fechaTermino"], sinTermino = t.x["sinTermino"], fechaModificacion = t.x["fechaModificacion"]
                 }))),
             // Las fechas nulas se omiten: el modelo que las lee no las admite nulas.
-            ["/api/Descuento/ObtenerDescuentosActivosPorServicioYSucursal"] = () => new JArray(Relaciones("descuentosServicios", "idServicio", "servicios")
-                .Where(t => (int)t.i["id"] == N("IdServicio", "servicios")).Select(t => new JObject(new JObject
+            ["/api/Descuento/ObtenerDescuentosActivosPorServicioYSucursal"] = () => new JArray(Relaciones("descuentosServicios", "idServicio", "servicios", "IdServicio")
+                .Select(t => new JObject(new JObject
                 {
                     ["idDescuentoServicio"] = t.r["id"], ["idDescuento"] = t.x["id"], ["nombreDescuento"] = t.x["nombreDescuento"], ["porcentajeDescuento"] = t.x["porcentajeDescuento"],
                     ["fechaInicio"] = t.x["fechaInicio"], ["fechaTermino"] = t.x["fechaTermino"], ["sinTermino"] = t.x["sinTermino"], ["fechaModificacion"] = t.x["fechaModificacion"]
                 }.Properties().Where(p => p.Value.Type != JTokenType.Null)))),
-            ["/api/Documento/ObtenerDocumentosPorTipoYSucursal"] = () => new JArray(De("documentos", "idSucursal", N("IdSucursal", "sucursales")).Where(x => (int)x["idTipoDocumento"] == N("IdTipoDocumento"))),
-            ["/api/Documento/ObtenerDocumentosPorTipos"] = () => new JArray(De("documentos", "idSucursal", N("IdSucursal", "sucursales")).Where(x => P("IdTiposDocumento").Values<int>().Contains((int)x["idTipoDocumento"]))),
-            ["/api/Documento/ObtenerFacturasPorProductoYSucursal"] = () => new JArray(De("documentos", "idSucursal", N("IdSucursal", "sucursales"))
-                .Where(x => (int)x["idTipoDocumento"] == 8 && x["listaItem"]["items"].Any(i => (int?)i["codigo"] == N("IdProducto", "productos")))),
+            ["/api/Documento/ObtenerDocumentosPorTipoYSucursal"] = () =>
+            {
+                int tipo = N("IdTipoDocumento");
+                return new JArray(De("documentos", "idSucursal", N("IdSucursal", "sucursales")).Where(x => (int)x["idTipoDocumento"] == tipo));
+            },
+            ["/api/Documento/ObtenerDocumentosPorTipos"] = () =>
+            {
+                var tipos = P("IdTiposDocumento").Values<int>().ToList();
+                return new JArray(De("documentos", "idSucursal", N("IdSucursal", "sucursales")).Where(x => tipos.Contains((int)x["idTipoDocumento"])));
+            },
+            ["/api/Documento/ObtenerFacturasPorProductoYSucursal"] = () =>
+            {
+                var documentos = De("documentos", "idSucursal", N("IdSucursal", "sucursales"));
+                int producto = N("IdProducto", "productos");
+                return new JArray(documentos.Where(x => (int)x["idTipoDocumento"] == 8 && x["listaItem"]["items"].Any(i => (int?)i["codigo"] == producto)));
+            },
             ["/api/OrdenDeTrabajo/ObtenerTodasLasOrdenes"] = () => Ordenes(f => true),
             ["/api/OrdenDeTrabajo/ObtenerOrdenesDiaActual"] = () => Ordenes(f => f.Date == DateTime.Today),
             ["/api/OrdenDeTrabajo/ObtenerOrdenesSemanaActual"] = () => Ordenes(f => f.Date >= Lunes() && f.Date < Lunes().AddDays(7)),
@@ -254,9 +266,13 @@ public sealed class ServidorApi : IDisposable
         return col;
     }
 
-    JArray Stock(int? ubicacion) => new JArray(De("stock", "idProducto", N("IdProducto", "productos"))
-        .Where(s => (int)s["idSucursal"] == N("IdSucursal", "sucursales") && (ubicacion == null || (int)s["idUbicacionStock"] == ubicacion))
-        .Select(s => { var o = (JObject)s.DeepClone(); o["ubicacionStockNombre"] = Buscar("ubicacionesStock", (int)s["idUbicacionStock"], "ubicación")["nombreUbicacion"]; return o; }));
+    JArray Stock(int? ubicacion)
+    {
+        var stock = De("stock", "idProducto", N("IdProducto", "productos"));
+        int sucursal = N("IdSucursal", "sucursales");
+        return new JArray(stock.Where(s => (int)s["idSucursal"] == sucursal && (ubicacion == null || (int)s["idUbicacionStock"] == ubicacion))
+            .Select(s => { var o = (JObject)s.DeepClone(); o["ubicacionStockNombre"] = Buscar("ubicacionesStock", (int)s["idUbicacionStock"], "ubicación")["nombreUbicacion"]; return o; }));
+    }
 
     // Activo: no dado de baja y hoy dentro de sus fechas (sin fecha de término si SinTermino).
     static bool Activo(JToken x) => (bool)x["estado"] && ((DateTime?)x["fechaInicio"] ?? DateTime.Today).Date <= DateTime.Today
@@ -280,12 +296,13 @@ public sealed class ServidorApi : IDisposable
         return Creado(texto, x);
     }
 
-    // Relaciones activas descuento-producto o descuento-servicio de la sucursal pedida.
-    List<(JToken r, JObject x, JObject i)> Relaciones(string tabla, string campo, string tablaItem)
+    // Relaciones activas descuento-producto o descuento-servicio de la sucursal pedida (y, con campoPedido, del ítem pedido).
+    List<(JToken r, JObject x, JObject i)> Relaciones(string tabla, string campo, string tablaItem, string campoPedido = null)
     {
         int sucursal = N("IdSucursal", "sucursales");
+        int? item = campoPedido == null ? (int?)null : N(campoPedido, tablaItem);
         return T(tabla).Select(r => (r, x: Buscar("descuentos", (int)r["idDescuento"], "descuento"), i: Buscar(tablaItem, (int)r[campo], campo)))
-            .Where(t => (int)t.x["idSucursal"] == sucursal && Activo(t.x)).ToList();
+            .Where(t => (int)t.x["idSucursal"] == sucursal && Activo(t.x) && (item == null || (int)t.i["id"] == item)).ToList();
     }
 
     static DateTime Lunes() => DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
@@ -296,7 +313,8 @@ public sealed class ServidorApi : IDisposable
     IEnumerable<JToken> DelMes(string tabla, string campoFecha)
     {
         var cajas = De("cajas", "idSucursal", N("IdSucursal", "sucursales")).Select(x => (int)x["id"]).ToList();
-        return T(tabla).Where(x => cajas.Contains((int)x["idCaja"]) && ((DateTime)x[campoFecha]).Month == N("Mes") && ((DateTime)x[campoFecha]).Year == N("Año"));
+        int mes = N("Mes"), año = N("Año");
+        return T(tabla).Where(x => cajas.Contains((int)x["idCaja"]) && ((DateTime)x[campoFecha]).Month == mes && ((DateTime)x[campoFecha]).Year == año);
     }
 
     JToken Retiro(JToken r)
