@@ -53,11 +53,19 @@ public class FormulariosTests
         Assert.Contains("fila: 1 | AC-5W30 | 5W30-4L | Aceite 5W30 4 litros | 3.500 | 5,00 | 4 | 13.300 | Sala de ventas", s);
         Assert.EndsWith("= 2\n3\n", s);
 
+        const string otra = "FacturaHandler.FilasTransform.2.";
+        s = e.Correr(fila + "Valor_Input.ActivateInputField", "tecla Tab", "ver " + otra + "CodInterno_Input.isFocused", "ver " + fila + "Valor_Input.isFocused");
+        Assert.Equal("true\nfalse\n", s);
+
         s = e.Correr(fila + "CodInterno_Input = NO-EXISTE", fila + "CodProveedor_Input = ", fila + "BuscarProductoYActualizar",
             fila + "BloquearEdicion", "ver " + fila + "PrecioUnitario_Input.interactable", fila + "Quitar.onClick.Invoke", "ver FacturaHandler");
         Assert.Contains("Modal: No se encontró un producto que coincida con los criterios de búsqueda.", s);
         Assert.Contains("\nfalse\n", s);
         Assert.Contains("NetoText: 0\n", s);
         Assert.DoesNotContain("13.300", s);
+
+        // Sin la fila quitada, Tab desde el último campo vuelve al primero de la fila que queda.
+        s = e.Correr(fila + "Valor_Input.ActivateInputField", "tecla Tab", "ver " + fila + "CodInterno_Input.isFocused");
+        Assert.Equal("true\n", s);
     }
 }

@@ -90,7 +90,7 @@ namespace UnityEngine
                 Valores().Select(kv => Uri.EscapeDataString(kv.Key) + "\t" + Uri.EscapeDataString(kv.Value)));
     }
 
-    public enum KeyCode { Return = 13, Delete = 127, KeypadEnter = 271 }
+    public enum KeyCode { Tab = 9, Return = 13, Delete = 127, KeypadEnter = 271 }
 
     public static class Input
     {

@@ -23,6 +23,7 @@ namespace TMPro
         [SerializeField] string m_Text = "";
         [SerializeField] string m_Label = "";
         int posicion;
+        static TMP_InputField enfocado;
 
         public string text
         {
@@ -50,6 +51,10 @@ namespace TMPro
             get => posicion;
             set => posicion = Mathf.Clamp(value, 0, m_Text.Length);
         }
+
+        public bool isFocused => enfocado == this;
+
+        public void ActivateInputField() => enfocado = this;
 
         public void ForceLabelUpdate() => m_Label = contentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
     }

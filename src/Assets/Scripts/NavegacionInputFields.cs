@@ -16,4 +16,12 @@ public class NavegacionInputFields : MonoBehaviour
     {
         Campos.RemoveAll(campo => System.Array.IndexOf(inputs, campo) >= 0);
     }
+
+    // Tab pasa al campo siguiente; desde el último, al primero.
+    void Update()
+    {
+        if (!Input.GetKeyDown(KeyCode.Tab)) return;
+        int actual = Campos.FindIndex(campo => campo.isFocused);
+        if (actual >= 0) Campos[(actual + 1) % Campos.Count].ActivateInputField();
+    }
 }
