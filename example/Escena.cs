@@ -169,7 +169,7 @@ public class Escena
         Boton(Prefab<FilaOrdenTrabajo>()).onClick.AddListener(Prefab<FilaOrdenTrabajo>().Seleccionar);
         Boton(Prefab<FilaServicio>()).onClick.AddListener(Prefab<FilaServicio>().Agregar);
         Boton(Prefab<FilaVenta>()).onClick.AddListener(Prefab<FilaVenta>().Seleccionar);
-        // Filas de pantallas que no están en el primer commit: sus prefabs, para sus acciones.
+        // Filas de pantallas que esta escena no tiene: sus prefabs, para sus acciones.
         foreach (Type t in new[] { typeof(FilaCaja), typeof(FilaDescuento), typeof(FilaDescuentoProducto), typeof(FilaDescuentoSucursal),
             typeof(FilaDescuentoSucursalPOS), typeof(FilaDocumentoFactura), typeof(FilaCategoriaReporte) })
             Prefab(t);
@@ -240,7 +240,7 @@ public class Escena
         AlId("Fila_ServicioOperador.QuitarServicio", operadores.RemoverOperadorServicio);
         AlId("FilaDocumento.SeleccionarVoucher", id => datos.documentoConsultado = datos.documentoParaImpresion = datos.ObtenerDocumentoPorId(id));
 
-        // Eventos sin pantalla en el primer commit: se muestra su nombre.
+        // Eventos sin pantalla en esta escena: se muestra su nombre.
         foreach (var par in assets.Where(a => !registrados.Contains(a.Key)))
         {
             string nombre = par.Key;
