@@ -146,6 +146,11 @@ public class EscenaTests
         Assert.Equal(3, Filas(s));
         Assert.DoesNotContain("[PanelCargaFactura]", s);
         Assert.EndsWith("= 182.5\n", s);
+
+        s = e.Correr("FacturasNegocioHandler.SolicitarFacturas 4", "ver FacturasNegocioHandler");
+        Assert.Contains("CostoUltimaFacturaText: 0\nCostoPromedioPonderadoText: 0\n", s);
+        Assert.Contains("paginaActualText: 0\nTotalPaginasText: 0\ntotalElementosText: 0\n", s);
+        Assert.Contains("CostoUltimaFacturaText: 4.200\n", e.Correr("FacturasNegocioHandler.SolicitarFacturas 2", "ver FacturasNegocioHandler"));
     }
 
     [Fact]

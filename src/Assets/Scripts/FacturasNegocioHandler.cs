@@ -108,6 +108,7 @@ public class FacturasNegocioHandler : MonoBehaviour
     LimpiarLista(facturasContent);
     if (DataManager.Instance.factrurasIngresadas.Count == 0)
     {
+      LimpiarFormulario();
       facturasOutText.text = $"0 Facturas de Compra encontradas.";
       CostoUltimaFactura = 0;
       CostoPromedioPonderado = 0;
@@ -183,7 +184,7 @@ public class FacturasNegocioHandler : MonoBehaviour
       // Si se encuentra el producto, calcular y retornar el descuento unitario
       if (item != null)
       {
-        decimal descuentoTotal = item.DescuentoTotal.Value;
+        decimal descuentoTotal = item.DescuentoTotal.GetValueOrDefault();
         Debug.Log("Descuento Total" + descuentoTotal);
         decimal descuentoUnitario = descuentoTotal / item.Cantidad;
         Debug.Log("Descuento Unitario" + descuentoUnitario);
