@@ -84,6 +84,11 @@ public class EscenaTests
             "ListasOTHandler.ColumnTransform.1.Seleccionar", "ServiciosHandler.ColumnTransform.3.onClick.Invoke", "ver ServicioOperadorHandler");
         Assert.Contains("TiempoTotalEstimado: 2 Horas 20 min\nCantidadTotalServicios: 3\n", s);
         Assert.Contains("fila: 3 | Cambio de pastillas | Sin Operador Asignado! | 1 Hora 30 min | Sin iniciar\n", s);
+        s = e.Correr("ServiciosHandler.ColumnTransform.3.onClick.Invoke", "ServicioOperadorHandler.ItemsTransform.4.EstadoServicio = En proceso", "ServicioOperadorHandler.elementosPorPagina = 2",
+            "ServicioOperadorHandler.ActualizarLista", "ServicioOperadorHandler.botonPaginaSiguiente.onClick.Invoke", "ver ServicioOperadorHandler.ItemsTransform",
+            "ServicioOperadorHandler.elementosPorPagina = 50", "ServicioOperadorHandler.RemoverOperadorServicio 3");
+        Assert.StartsWith("AgregarOperadorServicio\n[Encabezado]\nfila: 3 | Cambio de pastillas | Sin Operador Asignado! | 1 Hora 30 min | Sin iniciar\n" +
+            "fila: 3 | Cambio de pastillas | Sin Operador Asignado! | 1 Hora 30 min | En proceso\nRemoverOperadorServicio", s);
 
         s = e.Correr("ServicioOperadorHandler.ItemsTransform.3.BotonQuitar.onClick.Invoke", "ServicioOperadorHandler.ItemsTransform.1.BotonOperador.onClick.Invoke",
             "ServicioOperadorHandler.AsignarOperarioAServicio 3 1", "ServicioOperadorHandler.ItemsTransform.2.EstadoServicio = En proceso",
@@ -158,7 +163,8 @@ public class EscenaTests
     {
         using var e = new EscenaDePrueba();
         e.Entrar();
-        string s = e.Correr("ServiciosHandler.gameObject.SetActive true", "ServiciosHandler.searchCategoria = frenos", "ver ServiciosHandler.ColumnTransform");
+        string s = e.Correr("ServiciosHandler.gameObject.SetActive true", "ServiciosHandler.searchCategoria = frenos", "ServiciosHandler.searchCategoria.ActivateInputField",
+            "tecla Delete", "ver ServiciosHandler.ColumnTransform");
         Assert.Equal("[Encabezado]\nfila: 1 | 3 | Frenos | Cambio de pastillas | Cambio de pastillas delanteras | 25.000 | 5.000 | 1 Hora 30 min\n", s);
 
         s = e.Correr("ServiciosHandler.LimpiarFiltros", "ServiciosHandler.PlazasDropdown.dropdown = Valparaíso", "ServiciosHandler.SucursalDropdown.dropdown = Viña del Mar",

@@ -89,7 +89,7 @@ public class ListasOTHandler : MonoBehaviour
             AplicarFiltros();
         }
         // Limpiar filtros al presionar Delete
-        if (Input.GetKeyDown(KeyCode.Delete))
+        if (Input.GetKeyDown(KeyCode.Delete) && !GetComponentsInChildren<TMP_InputField>().Any(f => f.isFocused))
         {
             LimpiarFiltros();
         }

@@ -45,7 +45,7 @@ public class ServiciosHandler : MonoBehaviour
         {
             AplicarFiltros();
         }
-        if (Input.GetKeyDown(KeyCode.Delete))
+        if (Input.GetKeyDown(KeyCode.Delete) && !GetComponentsInChildren<TMP_InputField>().Any(f => f.isFocused))
         {
             LimpiarFiltros();
         }

@@ -54,6 +54,7 @@ public class Fila_ServicioOperador : MonoBehaviour
     {
         if (_operadorServicio != null && _operadorServicio.IdEstadoServicio != indice + 1)
         {
+            DataManager.Instance.InstanciaOperador = InstanciaId;
             Handler.ActualizarEstadoServicio(idServicio, indice + 1);
         }
     }

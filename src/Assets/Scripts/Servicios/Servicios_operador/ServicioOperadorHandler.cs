@@ -74,7 +74,7 @@ public class ServicioOperadorHandler : MonoBehaviour
 
     public void ActualizarEstadoServicio(int idServicio, int estado)
     {
-        OperadorServicio operadorExistente = operadoresActuales.FirstOrDefault(o => o.IdServicio == idServicio);
+        OperadorServicio operadorExistente = Filas.FirstOrDefault(f => f.idServicio == idServicio && f.InstanciaId == DataManager.Instance.InstanciaOperador)?._operadorServicio;
 
         if (operadorExistente != null)
         {
@@ -347,12 +347,14 @@ public class ServicioOperadorHandler : MonoBehaviour
     public void SiguientePagina()
     {
         paginacion.SiguientePagina();
+        LimpiarListaOperadores();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
         paginacion.PaginaAnterior();
+        LimpiarListaOperadores();
         ActualizarPagina();
     }
     public List<OperadorServicio> GetOperarios()
