@@ -13,11 +13,13 @@ public class ImpresionTests : IDisposable
 {
     readonly EscenaDePrueba e = new EscenaDePrueba();
     readonly List<string> logs = new List<string>();
+    readonly string inicio;
 
     public ImpresionTests()
     {
         e.Entrar();
-        e.Correr("PrinterSelector.gameObject.SetActive true");
+        PlayerPrefs.SetString("LastSelectedPrinter", "PDF"); // la elegida en una sesión anterior
+        inicio = e.Correr("PrinterSelector.gameObject.SetActive true");
         Application.logMessageReceived += Anotar;
     }
 
@@ -51,6 +53,7 @@ public class ImpresionTests : IDisposable
     [Fact]
     public void ListaLasImpresorasInstaladasYRecuerdaLaElegida()
     {
+        Assert.EndsWith("Impresora cargada desde PlayerPrefs: PDF\n", inicio);
         string s = e.Correr("ver PrinterSelector.printerDropdown.options", "ver PrinterSelector", "PrinterSelector.printerDropdown.onValueChanged.Invoke 0",
             "PrinterSelector.gameObject.SetActive false", "PrinterSelector.gameObject.SetActive true", "PrinterSelector.GetSelectedPrinter");
         Assert.Equal("[{\"text\":\"PDF\"}]\nprinterDropdown: PDF\n[BotonImprimirVoucher]\nImpresora seleccionada: PDF\nImpresora cargada desde PlayerPrefs: PDF\n= \"PDF\"\n", s);
@@ -100,6 +103,13 @@ public class ImpresionTests : IDisposable
         Assert.Contains($"<tr><td>Cambio de aceite</td><td>Luis Mu&#241;oz</td><td>${15000m:N0}</td></tr><tr><td>Cambio de filtro de aire</td><td>Carla D&#237;az</td><td>${10000m:N0}</td></tr>", html);
         Assert.Contains("<strong>Total Productos:</strong> $0<br>", html);
         Assert.Contains($"<strong>TOTAL GENERAL:</strong> ${25000m:N0}\n", html);
+
+        e.Correr("ListasOTHandler.ColumnTransform.1.Seleccionar");
+        var items = e.C<DataManager>().OTActual.ListaItem.Items;
+        items.AddRange(Enumerable.Repeat(items[1], 45));
+        string[] paginas = Imprimir("PrinterSelector.PrintOT").Split('\f');
+        Assert.Contains("No disponible\n", paginas[0] + paginas[1]);
+        Assert.Contains("Firma Cliente recibe conforme", paginas[1]);
     }
 
     [Fact]

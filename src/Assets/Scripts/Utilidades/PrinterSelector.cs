@@ -61,6 +61,7 @@ public class PrinterSelector : MonoBehaviour
     private void Start()
     {
         LoadPrinters();
+        LoadLastSelectedPrinter();
     }
 
     public void DesactivarBotones()
@@ -1489,11 +1490,13 @@ public class PrinterSelector : MonoBehaviour
             printDocument.DocumentName = $"OT_SinDatos";
         }
 
+        float desde = 0; // Alto de la OT ya impreso en las páginas anteriores
         printDocument.PrintPage += (sender, e) =>
         {
             
             float x = e.MarginBounds.Left;
-            float y = e.MarginBounds.Top;
+            float y = e.MarginBounds.Top - desde;
+            e.Graphics.SetClip(e.MarginBounds);
 
             // Fuentes con tamaños específicos
             Font titleFont = new Font("Arial", 14, FontStyle.Bold); // Encabezado
@@ -1501,6 +1504,13 @@ public class PrinterSelector : MonoBehaviour
             Font boldFont = new Font("Arial", 10, FontStyle.Bold); // Resaltados
             float lineHeight = normalFont.GetHeight(e.Graphics);
             float titleHeight = titleFont.GetHeight(e.Graphics);
+            // Si lo que sigue no cabe, la página siguiente comienza ahí
+            bool NoCabe(float alto)
+            {
+                if (y + alto <= e.MarginBounds.Bottom) return false;
+                desde += Math.Min(y, e.MarginBounds.Bottom) - e.MarginBounds.Top;
+                return e.HasMorePages = true;
+            }
             // Encabezado y Datos
             string numeroOT = $"Orden de Trabajo - N° {NumeroOT}";
             // Centrar el texto del título
@@ -1650,6 +1660,7 @@ public class PrinterSelector : MonoBehaviour
             }
             y += lineHeight;
             // Detalles de productos y servicios
+            if (NoCabe(lineHeight * 2)) return;
             if (ot.ListaItem.Items.Any(i => i.IdTipoItem != (int)TipoItemEnum.Servicio))
             {
                 e.Graphics.DrawString("Ítems - Productos", boldFont, Brushes.Black, x, y);
@@ -1662,6 +1673,7 @@ public class PrinterSelector : MonoBehaviour
 
                 foreach (var item in ot.ListaItem.Items.Where(i => i.IdTipoItem != (int)TipoItemEnum.Servicio))
                 {
+                    if (NoCabe(lineHeight)) return;
                     // Truncar los textos para que no superen los anchos definidos
                     string[] values = {
                     TruncateText(item.CodigoInterno, e, columnWidths[0], normalFont),
@@ -1680,6 +1692,7 @@ public class PrinterSelector : MonoBehaviour
             }
             y += 5;
             // Detalles de productos y servicios
+            if (NoCabe(lineHeight * 2)) return;
             if (ot.ListaItem.Items.Any(i => i.IdTipoItem == (int)TipoItemEnum.Servicio))
             {
                 e.Graphics.DrawString("Ítems - Servicios", boldFont, Brushes.Black, x, y);
@@ -1692,6 +1705,7 @@ public class PrinterSelector : MonoBehaviour
 
                 foreach (var item in ot.ListaItem.Items.Where(i => i.IdTipoItem == (int)TipoItemEnum.Servicio))
                 {
+                    if (NoCabe(lineHeight)) return;
                     // Truncar los textos para que no superen los anchos definidos
                     string[] values = {
                     TruncateText(item.CodigoInterno, e, columnWidths[0], normalFont),
@@ -1710,6 +1724,7 @@ public class PrinterSelector : MonoBehaviour
             }
             y += 5;
 
+            if (NoCabe(lineHeight * 2)) return;
             if (ot.OperadoresServicios.Any())
             { 
                 e.Graphics.DrawString("Mecanicos", boldFont, Brushes.Black, x, y);
@@ -1721,8 +1736,9 @@ public class PrinterSelector : MonoBehaviour
 
                 foreach (var item in ot.OperadoresServicios)
                 {
+                    if (NoCabe(lineHeight)) return;
                     var servicio = DataManager.Instance.ObtenerServicioPorId(item.IdServicio);
-                    var operador = DataManager.Instance.ObtenerNombreColaboradorPorId((int)item.IdOperador);
+                    var operador = DataManager.Instance.ObtenerNombreColaboradorPorId(item.IdOperador.GetValueOrDefault());
                     // Truncar los textos para que no superen los anchos definidos
                     string[] values = {
                     TruncateText(servicio?.Nombre ?? "No disponible", e, columnWidths[0], normalFont),
@@ -1740,6 +1756,7 @@ public class PrinterSelector : MonoBehaviour
             }
             y += 5;
 
+            if (NoCabe(lineHeight * 8)) return;
             var productos = ot.ListaItem.Items.Where(item => item.IdTipoItem != (int)TipoItemEnum.Servicio).ToList();
             var servicios = ot.ListaItem.Items.Where(item => item.IdTipoItem == (int)TipoItemEnum.Servicio).ToList();
 
