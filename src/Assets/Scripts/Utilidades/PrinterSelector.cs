@@ -58,10 +58,9 @@ public class PrinterSelector : MonoBehaviour
 
     private Producto ProductoSeleccionado;
 
-    private void Start()
+    private void Awake()
     {
         LoadPrinters();
-        LoadLastSelectedPrinter();
     }
 
     public void DesactivarBotones()
