@@ -110,10 +110,6 @@ public class FacturasNegocioHandler : MonoBehaviour
     {
       LimpiarFormulario();
       facturasOutText.text = $"0 Facturas de Compra encontradas.";
-      CostoUltimaFactura = 0;
-      CostoPromedioPonderado = 0;
-      ValorTotalEnStock = 0;
-      DescuentoUnitaroUltimaFactura = 0;
       return;
     }
     facturasConsultadas = DataManager.Instance.factrurasIngresadas.OrderByDescending(f => f.FechaEmision).ToList();
