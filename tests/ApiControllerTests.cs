@@ -1,4 +1,4 @@
-// Trabajos 15 (stock), 16 (proveedores) y 17 (descuentos) por ApiController contra el reemplazo del back end,
+// Stock, proveedores y descuentos por ApiController contra el reemplazo del back end,
 // y los caminos de error que el código revisa (success false, sin respuesta).
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Trabajos 1, 2, 3, 8, 9, 10, 11, 13, 18, 19, 20 y 31 desde la escena del ejemplo, con líneas escritas como en
-// el programa, contra el reemplazo del back end; lo que se comprueba es lo que muestran "ver", la Modal y los eventos.
+// Las pantallas desde la escena del ejemplo, con líneas escritas como en el programa, contra el reemplazo del
+// back end; lo que se comprueba es lo que muestran "ver", la Modal y los eventos.
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,5 @@
-// Trabajos 5, 6, 7 y 14 desde la escena del ejemplo, con líneas escritas como en el programa.
+// La modal, los formularios, el cálculo de porcentaje y la fila de factura desde la escena del ejemplo, con líneas
+// escritas como en el programa.
 using Xunit;
 
 public class FormulariosTests

@@ -1,4 +1,4 @@
-// Trabajos 21 a 30 (PrinterSelector) desde la escena del ejemplo: lo impreso llega a la impresora PDF de CUPS
+// PrinterSelector desde la escena del ejemplo: lo impreso llega a la impresora PDF de CUPS
 // (cups-pdf) con el texto que el código dibujó (pdftotext); de los recibos en papel térmico (alto 0), que la
 // impresión de Mono deja en blanco, se comprueba que el trabajo llegó ("... enviado a la impresora", sin error).
 // Los HTML y CSV se escriben bajo Application.persistentDataPath con las cifras de los datos.
