@@ -13,9 +13,9 @@ using Newtonsoft.Json.Linq;
 public sealed class ServidorApi : IDisposable
 {
     readonly HttpListener oyente = new HttpListener();
-    readonly JObject d;
+    readonly JObject datos;
     readonly Dictionary<string, Func<JToken>> rutas;
-    JObject c;
+    JObject pedido;
     string mensaje;
 
     public static void Main(string[] args)
@@ -31,10 +31,10 @@ public sealed class ServidorApi : IDisposable
 
     public ServidorApi(int puerto, string archivoDatos)
     {
-        d = JObject.Parse(File.ReadAllText(archivoDatos));
+        datos = JObject.Parse(File.ReadAllText(archivoDatos));
         // Corre todas las fechas para que el día de referencia de los datos (fechaBase) sea hoy.
-        int dias = (DateTime.Today - (DateTime)d["fechaBase"]).Days;
-        foreach (JValue v in d.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.Date).ToList())
+        int dias = (DateTime.Today - (DateTime)datos["fechaBase"]).Days;
+        foreach (JValue v in datos.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.Date).ToList())
             v.Value = ((DateTime)v).AddDays(dias);
 
         string[] medios = { "efectivo", "tarjetaCredito", "tarjetaDebito", "transferenciaBancaria", "cheque", "cuentaCorriente" };
@@ -51,25 +51,25 @@ public sealed class ServidorApi : IDisposable
                 mensaje = "Administrador validado.";
                 return null;
             },
-            ["/api/Colaborador/ObtenerColaboradores"] = () => new JArray(T("colaboradores").Select(x => { var o = (JObject)x.DeepClone(); o.Remove("password"); o.Remove("administrador"); return o; })),
-            ["/api/Sucursal/ObtenerPlazas"] = () => T("plazas"),
-            ["/api/Sucursal/ObtenerSucursales"] = () => T("sucursales"),
-            ["/api/Sucursal/ObtenerCasaMatriz"] = () => d["casaMatriz"],
-            ["/api/Caja/ObtenerCajas"] = () => T("cajas"),
-            ["/api/Producto/ObtenerProductos"] = () => T("productos"),
-            ["/api/Producto/ObtenerCategorias"] = () => T("categorias"),
-            ["/api/Stock/ObtenerUbicacionesStock"] = () => T("ubicacionesStock"),
+            ["/api/Colaborador/ObtenerColaboradores"] = () => new JArray(Tabla("colaboradores").Select(x => { var o = (JObject)x.DeepClone(); o.Remove("password"); o.Remove("administrador"); return o; })),
+            ["/api/Sucursal/ObtenerPlazas"] = () => Tabla("plazas"),
+            ["/api/Sucursal/ObtenerSucursales"] = () => Tabla("sucursales"),
+            ["/api/Sucursal/ObtenerCasaMatriz"] = () => datos["casaMatriz"],
+            ["/api/Caja/ObtenerCajas"] = () => Tabla("cajas"),
+            ["/api/Producto/ObtenerProductos"] = () => Tabla("productos"),
+            ["/api/Producto/ObtenerCategorias"] = () => Tabla("categorias"),
+            ["/api/Stock/ObtenerUbicacionesStock"] = () => Tabla("ubicacionesStock"),
             ["/api/Stock/ObtenerStockPorProductoYSucursal"] = () => Stock(null),
-            ["/api/Stock/ObtenerStockPorProductoYSucursalYUbicacion"] = () => Stock(N("IdUbicacionStock")),
+            ["/api/Stock/ObtenerStockPorProductoYSucursalYUbicacion"] = () => Stock(Numero("IdUbicacionStock")),
             ["/api/Stock/ActualizarStockMultiple"] = () =>
             {
-                foreach (JToken s in P("ListaStock"))
+                foreach (JToken cambio in DelPedido("ListaStock"))
                 {
-                    int producto = (int)V(s, "IdProducto"), ubicacion = (int)V(s, "IdUbicacionStock"), cantidad = (int)V(s, "Cantidad");
+                    int producto = (int)Valor(cambio, "IdProducto"), ubicacion = (int)Valor(cambio, "IdUbicacionStock"), cantidad = (int)Valor(cambio, "Cantidad");
                     Buscar("productos", producto, "producto");
                     Buscar("ubicacionesStock", ubicacion, "ubicación de stock");
-                    JObject fila = T("stock").Children<JObject>().FirstOrDefault(f => (int)f["idProducto"] == producto && (int)f["idUbicacionStock"] == ubicacion)
-                        ?? Agregar("stock", new JObject { ["idUbicacionStock"] = ubicacion, ["idProducto"] = producto, ["idSucursal"] = V(s, "IdSucursal"), ["cantidad"] = 0, ["stockCritico"] = 0 });
+                    JObject fila = Tabla("stock").Children<JObject>().FirstOrDefault(f => (int)f["idProducto"] == producto && (int)f["idUbicacionStock"] == ubicacion)
+                        ?? Agregar("stock", new JObject { ["idUbicacionStock"] = ubicacion, ["idProducto"] = producto, ["idSucursal"] = Valor(cambio, "IdSucursal"), ["cantidad"] = 0, ["stockCritico"] = 0 });
                     fila["cantidadAnterior"] = fila["cantidad"];
                     fila["cantidadModificada"] = cantidad - (int)fila["cantidad"];
                     fila["cantidad"] = cantidad;
@@ -80,84 +80,84 @@ public sealed class ServidorApi : IDisposable
                 mensaje = "Stock actualizado.";
                 return null;
             },
-            ["/api/Proveedor/ObtenerProveedores"] = () => T("proveedores"),
+            ["/api/Proveedor/ObtenerProveedores"] = () => Tabla("proveedores"),
             ["/api/Proveedor/ObtenerProveedoresPorProducto"] = () =>
             {
-                int producto = (int)Buscar("productos", N("IdProducto"), "producto")["id"];
-                return new JArray(T("proveedores").Where(p => (p["idProductosProveedor"] as JArray)?.Values<int>().Contains(producto) == true).Select(p => p["id"]));
+                int producto = (int)Buscar("productos", Numero("IdProducto"), "producto")["id"];
+                return new JArray(Tabla("proveedores").Where(p => (p["idProductosProveedor"] as JArray)?.Values<int>().Contains(producto) == true).Select(p => p["id"]));
             },
             ["/api/Proveedor/AgregarOModificarProveedor"] = () =>
             {
-                int id = (int?)P("Id") ?? 0;
-                JObject p = id == 0 ? Agregar("proveedores", new JObject { ["estado"] = true }) : Buscar("proveedores", id, "proveedor");
-                p["empresa"] = P("Empresa");
-                p["idProductosProveedor"] = P("IdProductosProveedor");
+                int id = (int?)DelPedido("Id") ?? 0;
+                JObject proveedor = id == 0 ? Agregar("proveedores", new JObject { ["estado"] = true }) : Buscar("proveedores", id, "proveedor");
+                proveedor["empresa"] = DelPedido("Empresa");
+                proveedor["idProductosProveedor"] = DelPedido("IdProductosProveedor");
                 mensaje = id == 0 ? "Proveedor agregado." : "Proveedor modificado.";
-                return p;
+                return proveedor;
             },
-            ["/api/Descuento/ObtenerDescuentosActivosPorSucursal"] = () => new JArray(De("descuentos", "idSucursal", N("IdSucursal", "sucursales"))
-                .Where(x => Activo(x) && !T("descuentosProductos").Concat(T("descuentosServicios")).Any(r => (int)r["idDescuento"] == (int)x["id"]))),
+            ["/api/Descuento/ObtenerDescuentosActivosPorSucursal"] = () => new JArray(FilasCon("descuentos", "idSucursal", Numero("IdSucursal", "sucursales"))
+                .Where(x => Activo(x) && !Tabla("descuentosProductos").Concat(Tabla("descuentosServicios")).Any(r => (int)r["idDescuento"] == (int)x["id"]))),
             ["/api/Descuento/CrearDescuentoSucursal"] = () => Creado("Descuento creado para la sucursal.", NuevoDescuento()),
-            ["/api/Descuento/CrearDescuentoYRelacionarProducto"] = () => Relacionar("descuentosProductos", "idProducto", N("IdProducto", "productos"), "Descuento creado y relacionado con el producto."),
-            ["/api/Descuento/CrearDescuentoYRelacionarServicio"] = () => Relacionar("descuentosServicios", "idServicio", N("IdServicio", "servicios"), "Descuento creado y relacionado con el servicio."),
+            ["/api/Descuento/CrearDescuentoYRelacionarProducto"] = () => Relacionar("descuentosProductos", "idProducto", Numero("IdProducto", "productos"), "Descuento creado y relacionado con el producto."),
+            ["/api/Descuento/CrearDescuentoYRelacionarServicio"] = () => Relacionar("descuentosServicios", "idServicio", Numero("IdServicio", "servicios"), "Descuento creado y relacionado con el servicio."),
             ["/api/Descuento/CrearOModificarDescuento"] = () =>
             {
-                JObject x = Camel(c);
-                x["fechaModificacion"] = DateTime.Now;
-                if ((int)x["id"] == 0)
+                JObject descuento = Camel(pedido);
+                descuento["fechaModificacion"] = DateTime.Now;
+                if ((int)descuento["id"] == 0)
                 {
-                    N("IdSucursal", "sucursales");
-                    return Creado("Descuento creado.", Agregar("descuentos", x));
+                    Numero("IdSucursal", "sucursales");
+                    return Creado("Descuento creado.", Agregar("descuentos", descuento));
                 }
-                Buscar("descuentos", (int)x["id"], "descuento").Replace(x);
+                Buscar("descuentos", (int)descuento["id"], "descuento").Replace(descuento);
                 mensaje = "Descuento modificado.";
-                return x;
+                return descuento;
             },
             ["/api/Descuento/DarBajaDescuento"] = () =>
             {
-                JObject x = Buscar("descuentos", N("IdDescuento"), "descuento");
-                x["estado"] = false;
-                x["fechaModificacion"] = DateTime.Now;
+                JObject descuento = Buscar("descuentos", Numero("IdDescuento"), "descuento");
+                descuento["estado"] = false;
+                descuento["fechaModificacion"] = DateTime.Now;
                 mensaje = "Descuento dado de baja.";
-                return x;
+                return descuento;
             },
             ["/api/Descuento/ObtenerDescuentosProductosPorSucursal"] = () => new JArray(Relaciones("descuentosProductos", "idProducto", "productos").Select(t => JObject.FromObject(new
             {
-                idDescuentoProducto = t.r["id"], idDescuento = t.x["id"], nombreDescuento = t.x["nombreDescuento"], porcentajeDescuento = t.x["porcentajeDescuento"],
-                fechaInicio = t.x["fechaInicio"], fechaTermino = t.x["fechaTermino"], idProducto = t.i["id"], nombreProducto = t.i["codigoInterno"], descripcionProducto = t.i["descripcionProducto"]
+                idDescuentoProducto = t.relacion["id"], idDescuento = t.descuento["id"], nombreDescuento = t.descuento["nombreDescuento"], porcentajeDescuento = t.descuento["porcentajeDescuento"],
+                fechaInicio = t.descuento["fechaInicio"], fechaTermino = t.descuento["fechaTermino"], idProducto = t.item["id"], nombreProducto = t.item["codigoInterno"], descripcionProducto = t.item["descripcionProducto"]
             }))),
             ["/api/Descuento/ObtenerDescuentosServiciosPorSucursal"] = () => new JArray(Relaciones("descuentosServicios", "idServicio", "servicios").Select(t => JObject.FromObject(new
             {
-                id_descuento_servicio = t.r["id"], id_descuento = t.x["id"], nombre_descuento = t.x["nombreDescuento"], porcentaje_descuento = t.x["porcentajeDescuento"],
-                fecha_inicio = t.x["fechaInicio"], fecha_termino = t.x["fechaTermino"], id_servicio = t.i["id"], nombre_servicio = t.i["nombre"], descripcion_servicio = t.i["descripcion"]
+                id_descuento_servicio = t.relacion["id"], id_descuento = t.descuento["id"], nombre_descuento = t.descuento["nombreDescuento"], porcentaje_descuento = t.descuento["porcentajeDescuento"],
+                fecha_inicio = t.descuento["fechaInicio"], fecha_termino = t.descuento["fechaTermino"], id_servicio = t.item["id"], nombre_servicio = t.item["nombre"], descripcion_servicio = t.item["descripcion"]
             }))),
             ["/api/Descuento/ObtenerDescuentosActivosPorProductoYSucursal"] = () => new JArray(Relaciones("descuentosProductos", "idProducto", "productos", "IdProducto")
                 .Select(t => JObject.FromObject(new
                 {
-                    idDescuentoProducto = t.r["id"], idDescuento = t.x["id"], nombreDescuento = t.x["nombreDescuento"], procentajeDescuento = t.x["porcentajeDescuento"],
-                    fechaInicio = t.x["fechaInicio"], fechaTermino = t.x["fechaTermino"], sinTermino = t.x["sinTermino"], fechaModificacion = t.x["fechaModificacion"]
+                    idDescuentoProducto = t.relacion["id"], idDescuento = t.descuento["id"], nombreDescuento = t.descuento["nombreDescuento"], procentajeDescuento = t.descuento["porcentajeDescuento"],
+                    fechaInicio = t.descuento["fechaInicio"], fechaTermino = t.descuento["fechaTermino"], sinTermino = t.descuento["sinTermino"], fechaModificacion = t.descuento["fechaModificacion"]
                 }))),
             // Las fechas nulas se omiten: el modelo que las lee no las admite nulas.
             ["/api/Descuento/ObtenerDescuentosActivosPorServicioYSucursal"] = () => new JArray(Relaciones("descuentosServicios", "idServicio", "servicios", "IdServicio")
                 .Select(t => new JObject(new JObject
                 {
-                    ["idDescuentoServicio"] = t.r["id"], ["idDescuento"] = t.x["id"], ["nombreDescuento"] = t.x["nombreDescuento"], ["porcentajeDescuento"] = t.x["porcentajeDescuento"],
-                    ["fechaInicio"] = t.x["fechaInicio"], ["fechaTermino"] = t.x["fechaTermino"], ["sinTermino"] = t.x["sinTermino"], ["fechaModificacion"] = t.x["fechaModificacion"]
+                    ["idDescuentoServicio"] = t.relacion["id"], ["idDescuento"] = t.descuento["id"], ["nombreDescuento"] = t.descuento["nombreDescuento"], ["porcentajeDescuento"] = t.descuento["porcentajeDescuento"],
+                    ["fechaInicio"] = t.descuento["fechaInicio"], ["fechaTermino"] = t.descuento["fechaTermino"], ["sinTermino"] = t.descuento["sinTermino"], ["fechaModificacion"] = t.descuento["fechaModificacion"]
                 }.Properties().Where(p => p.Value.Type != JTokenType.Null)))),
             ["/api/Documento/ObtenerDocumentosPorTipoYSucursal"] = () =>
             {
-                int tipo = N("IdTipoDocumento");
-                return new JArray(De("documentos", "idSucursal", N("IdSucursal", "sucursales")).Where(x => (int)x["idTipoDocumento"] == tipo));
+                int tipo = Numero("IdTipoDocumento");
+                return new JArray(FilasCon("documentos", "idSucursal", Numero("IdSucursal", "sucursales")).Where(x => (int)x["idTipoDocumento"] == tipo));
             },
             ["/api/Documento/ObtenerDocumentosPorTipos"] = () =>
             {
-                var tipos = P("IdTiposDocumento").Values<int>().ToList();
-                return new JArray(De("documentos", "idSucursal", N("IdSucursal", "sucursales")).Where(x => tipos.Contains((int)x["idTipoDocumento"])));
+                var tipos = DelPedido("IdTiposDocumento").Values<int>().ToList();
+                return new JArray(FilasCon("documentos", "idSucursal", Numero("IdSucursal", "sucursales")).Where(x => tipos.Contains((int)x["idTipoDocumento"])));
             },
             ["/api/Documento/ObtenerFacturasPorProductoYSucursal"] = () =>
             {
-                var documentos = De("documentos", "idSucursal", N("IdSucursal", "sucursales"));
-                int producto = N("IdProducto", "productos");
+                var documentos = FilasCon("documentos", "idSucursal", Numero("IdSucursal", "sucursales"));
+                int producto = Numero("IdProducto", "productos");
                 return new JArray(documentos.Where(x => (int)x["idTipoDocumento"] == 8 && x["listaItem"]["items"].Any(i => (int?)i["codigo"] == producto)));
             },
             ["/api/OrdenDeTrabajo/ObtenerTodasLasOrdenes"] = () => Ordenes(f => true),
@@ -165,22 +165,22 @@ public sealed class ServidorApi : IDisposable
             ["/api/OrdenDeTrabajo/ObtenerOrdenesSemanaActual"] = () => Ordenes(f => f.Date >= Lunes() && f.Date < Lunes().AddDays(7)),
             ["/api/OrdenDeTrabajo/ObtenerOrdenDeTrabajoPorId"] = () =>
             {
-                JObject o = (JObject)Buscar("ordenes", N("IdOrdenDeTrabajo"), "orden de trabajo").DeepClone();
-                o["patenteVehiculo"] = o["patente"];
-                o["listaItem"] = o["carro"];
-                return o;
+                JObject orden = (JObject)Buscar("ordenes", Numero("IdOrdenDeTrabajo"), "orden de trabajo").DeepClone();
+                orden["patenteVehiculo"] = orden["patente"];
+                orden["listaItem"] = orden["carro"];
+                return orden;
             },
-            ["/api/OrdenDeTrabajo/ObtenerOperadoresPorOrdenDeTrabajo"] = () => Buscar("ordenes", N("IdOrdenDeTrabajo"), "orden de trabajo")["operadoresServicios"],
-            ["/api/Servicio/ObtenerServicios"] = () => new JArray(De("servicios", "idSucursal", N("IdSucursal", "sucursales"))),
-            ["/api/Servicio/ObtenerTiposServicio"] = () => T("tiposServicio"),
-            ["/api/Caja/ObtenerPagosPorCajaYDia"] = () => new JArray(De("pagos", "idCaja", N("IdCaja", "cajas")).Where(p => ((DateTime)p["fechaHoraPago"]).Date == ((DateTime)P("Fecha")).Date)),
-            ["/api/Caja/TraerRetirosPorCajaYDia"] = () => new JArray(De("retiros", "idCaja", N("IdCaja", "cajas")).Where(r => ((DateTime)r["fecha"]).Date == ((DateTime)P("Fecha")).Date).Select(Retiro)),
+            ["/api/OrdenDeTrabajo/ObtenerOperadoresPorOrdenDeTrabajo"] = () => Buscar("ordenes", Numero("IdOrdenDeTrabajo"), "orden de trabajo")["operadoresServicios"],
+            ["/api/Servicio/ObtenerServicios"] = () => new JArray(FilasCon("servicios", "idSucursal", Numero("IdSucursal", "sucursales"))),
+            ["/api/Servicio/ObtenerTiposServicio"] = () => Tabla("tiposServicio"),
+            ["/api/Caja/ObtenerPagosPorCajaYDia"] = () => new JArray(FilasCon("pagos", "idCaja", Numero("IdCaja", "cajas")).Where(p => ((DateTime)p["fechaHoraPago"]).Date == ((DateTime)DelPedido("Fecha")).Date)),
+            ["/api/Caja/TraerRetirosPorCajaYDia"] = () => new JArray(FilasCon("retiros", "idCaja", Numero("IdCaja", "cajas")).Where(r => ((DateTime)r["fecha"]).Date == ((DateTime)DelPedido("Fecha")).Date).Select(Retiro)),
             ["/api/Caja/ObtenerTotalesRecaudadosPorDia"] = () => new JArray(DelMes("pagos", "fechaHoraPago").GroupBy(p => ((DateTime)p["fechaHoraPago"]).Date).OrderBy(g => g.Key).Select(g =>
             {
-                var o = new JObject { ["fecha"] = g.Key };
-                foreach (string m in medios) o[m] = g.Sum(p => (decimal)p[m]);
-                o["totalRecaudado"] = g.Sum(p => (decimal)p["totalPagado"]);
-                return o;
+                var dia = new JObject { ["fecha"] = g.Key };
+                foreach (string medio in medios) dia[medio] = g.Sum(p => (decimal)p[medio]);
+                dia["totalRecaudado"] = g.Sum(p => (decimal)p["totalPagado"]);
+                return dia;
             })),
             ["/api/Caja/TraerRetirosPorMes"] = () => new JArray(DelMes("retiros", "fecha").Select(Retiro)),
         };
@@ -198,7 +198,7 @@ public sealed class ServidorApi : IDisposable
         {
             HttpListenerContext ctx;
             try { ctx = oyente.GetContext(); } catch { return; }
-            var r = new JObject { ["success"] = true, ["error"] = null, ["mensaje"] = null, ["objetoGenerico"] = null };
+            var respuesta = new JObject { ["success"] = true, ["error"] = null, ["mensaje"] = null, ["objetoGenerico"] = null };
             try
             {
                 if (!rutas.TryGetValue(ctx.Request.Url.AbsolutePath, out var ruta))
@@ -207,45 +207,45 @@ public sealed class ServidorApi : IDisposable
                     throw new Exception("Ruta desconocida: " + ctx.Request.Url.AbsolutePath);
                 }
                 string cuerpo = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                c = string.IsNullOrWhiteSpace(cuerpo) ? new JObject() : JObject.Parse(cuerpo);
+                pedido = string.IsNullOrWhiteSpace(cuerpo) ? new JObject() : JObject.Parse(cuerpo);
                 mensaje = null;
-                r["objetoGenerico"] = ruta();
-                r["mensaje"] = mensaje;
+                respuesta["objetoGenerico"] = ruta();
+                respuesta["mensaje"] = mensaje;
             }
             catch (Exception e)
             {
-                r["success"] = false;
-                r["error"] = e.Message;
+                respuesta["success"] = false;
+                respuesta["error"] = e.Message;
             }
-            byte[] b = Encoding.UTF8.GetBytes(r.ToString(Formatting.None));
+            byte[] bytes = Encoding.UTF8.GetBytes(respuesta.ToString(Formatting.None));
             try
             {
                 ctx.Response.ContentType = "application/json; charset=utf-8";
-                ctx.Response.OutputStream.Write(b, 0, b.Length);
+                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();
             }
             catch (Exception) { } // el cliente ya no espera la respuesta
         }
     }
 
-    JArray T(string tabla) => (JArray)d[tabla];
+    JArray Tabla(string tabla) => (JArray)datos[tabla];
 
-    static JToken V(JToken o, string campo) => ((JObject)o).GetValue(campo, StringComparison.OrdinalIgnoreCase);
+    static JToken Valor(JToken o, string campo) => ((JObject)o).GetValue(campo, StringComparison.OrdinalIgnoreCase);
 
-    JToken P(string campo) => V(c, campo);
+    JToken DelPedido(string campo) => Valor(pedido, campo);
 
     // Número del pedido; con tabla, además exige que exista ese id en ella.
-    int N(string campo, string tabla = null) => tabla == null ? (int)P(campo) : (int)Buscar(tabla, (int)P(campo), campo.Substring(2).ToLower())["id"];
+    int Numero(string campo, string tabla = null) => tabla == null ? (int)DelPedido(campo) : (int)Buscar(tabla, (int)DelPedido(campo), campo.Substring(2).ToLower())["id"];
 
     JObject Buscar(string tabla, int id, string nombre) =>
-        T(tabla).Children<JObject>().FirstOrDefault(o => (int)o["id"] == id) ?? throw new Exception($"No existe {nombre} con id {id}.");
+        Tabla(tabla).Children<JObject>().FirstOrDefault(o => (int)o["id"] == id) ?? throw new Exception($"No existe {nombre} con id {id}.");
 
-    IEnumerable<JObject> De(string tabla, string campo, int valor) => T(tabla).Children<JObject>().Where(o => (int)o[campo] == valor).ToList();
+    IEnumerable<JObject> FilasCon(string tabla, string campo, int valor) => Tabla(tabla).Children<JObject>().Where(o => (int)o[campo] == valor).ToList();
 
     JObject Agregar(string tabla, JObject o)
     {
-        o["id"] = T(tabla).Select(x => (int)x["id"]).DefaultIfEmpty().Max() + 1;
-        T(tabla).Add(o);
+        o["id"] = Tabla(tabla).Select(x => (int)x["id"]).DefaultIfEmpty().Max() + 1;
+        Tabla(tabla).Add(o);
         return o;
     }
 
@@ -261,15 +261,15 @@ public sealed class ServidorApi : IDisposable
 
     JObject Autenticar()
     {
-        JObject col = T("colaboradores").Children<JObject>().FirstOrDefault(o => Rut((string)o["rut"]) == Rut((string)P("rut")));
-        if (col == null || (string)col["password"] != (string)P("password")) throw new Exception("RUT o contraseña incorrectos.");
+        JObject col = Tabla("colaboradores").Children<JObject>().FirstOrDefault(o => Rut((string)o["rut"]) == Rut((string)DelPedido("rut")));
+        if (col == null || (string)col["password"] != (string)DelPedido("password")) throw new Exception("RUT o contraseña incorrectos.");
         return col;
     }
 
     JArray Stock(int? ubicacion)
     {
-        var stock = De("stock", "idProducto", N("IdProducto", "productos"));
-        int sucursal = N("IdSucursal", "sucursales");
+        var stock = FilasCon("stock", "idProducto", Numero("IdProducto", "productos"));
+        int sucursal = Numero("IdSucursal", "sucursales");
         return new JArray(stock.Where(s => (int)s["idSucursal"] == sucursal && (ubicacion == null || (int)s["idUbicacionStock"] == ubicacion))
             .Select(s => { var o = (JObject)s.DeepClone(); o["ubicacionStockNombre"] = Buscar("ubicacionesStock", (int)s["idUbicacionStock"], "ubicación")["nombreUbicacion"]; return o; }));
     }
@@ -280,41 +280,41 @@ public sealed class ServidorApi : IDisposable
 
     JObject NuevoDescuento()
     {
-        N("IdSucursal", "sucursales");
-        JObject x = Camel(c);
-        x.Remove("idProducto");
-        x.Remove("idServicio");
-        x["fechaModificacion"] = DateTime.Now;
-        x["estado"] = true;
-        return Agregar("descuentos", x);
+        Numero("IdSucursal", "sucursales");
+        JObject descuento = Camel(pedido);
+        descuento.Remove("idProducto");
+        descuento.Remove("idServicio");
+        descuento["fechaModificacion"] = DateTime.Now;
+        descuento["estado"] = true;
+        return Agregar("descuentos", descuento);
     }
 
     JToken Relacionar(string tabla, string campo, int id, string texto)
     {
-        JObject x = NuevoDescuento();
-        Agregar(tabla, new JObject { ["idDescuento"] = x["id"], [campo] = id });
-        return Creado(texto, x);
+        JObject descuento = NuevoDescuento();
+        Agregar(tabla, new JObject { ["idDescuento"] = descuento["id"], [campo] = id });
+        return Creado(texto, descuento);
     }
 
     // Relaciones activas descuento-producto o descuento-servicio de la sucursal pedida (y, con campoPedido, del ítem pedido).
-    List<(JToken r, JObject x, JObject i)> Relaciones(string tabla, string campo, string tablaItem, string campoPedido = null)
+    List<(JToken relacion, JObject descuento, JObject item)> Relaciones(string tabla, string campo, string tablaItem, string campoPedido = null)
     {
-        int sucursal = N("IdSucursal", "sucursales");
-        int? item = campoPedido == null ? (int?)null : N(campoPedido, tablaItem);
-        return T(tabla).Select(r => (r, x: Buscar("descuentos", (int)r["idDescuento"], "descuento"), i: Buscar(tablaItem, (int)r[campo], campo)))
-            .Where(t => (int)t.x["idSucursal"] == sucursal && Activo(t.x) && (item == null || (int)t.i["id"] == item)).ToList();
+        int sucursal = Numero("IdSucursal", "sucursales");
+        int? idItem = campoPedido == null ? (int?)null : Numero(campoPedido, tablaItem);
+        return Tabla(tabla).Select(r => (r, descuento: Buscar("descuentos", (int)r["idDescuento"], "descuento"), item: Buscar(tablaItem, (int)r[campo], campo)))
+            .Where(t => (int)t.descuento["idSucursal"] == sucursal && Activo(t.descuento) && (idItem == null || (int)t.item["id"] == idItem)).ToList();
     }
 
     static DateTime Lunes() => DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
 
-    JArray Ordenes(Func<DateTime, bool> fecha) => new JArray(De("ordenes", "idSucursal", N("IdSucursal", "sucursales")).Where(o => fecha((DateTime)o["fechaModificacion"])));
+    JArray Ordenes(Func<DateTime, bool> fecha) => new JArray(FilasCon("ordenes", "idSucursal", Numero("IdSucursal", "sucursales")).Where(o => fecha((DateTime)o["fechaModificacion"])));
 
     // Pagos o retiros de las cajas de la sucursal en el mes y año pedidos.
     IEnumerable<JToken> DelMes(string tabla, string campoFecha)
     {
-        var cajas = De("cajas", "idSucursal", N("IdSucursal", "sucursales")).Select(x => (int)x["id"]).ToList();
-        int mes = N("Mes"), año = N("Año");
-        return T(tabla).Where(x => cajas.Contains((int)x["idCaja"]) && ((DateTime)x[campoFecha]).Month == mes && ((DateTime)x[campoFecha]).Year == año);
+        var cajas = FilasCon("cajas", "idSucursal", Numero("IdSucursal", "sucursales")).Select(x => (int)x["id"]).ToList();
+        int mes = Numero("Mes"), año = Numero("Año");
+        return Tabla(tabla).Where(x => cajas.Contains((int)x["idCaja"]) && ((DateTime)x[campoFecha]).Month == mes && ((DateTime)x[campoFecha]).Year == año);
     }
 
     JToken Retiro(JToken r)
