@@ -35,7 +35,7 @@ public class Escena
         prefabsRaiz = Raiz("Prefabs");
         carga = Raiz("PantallaCarga");
         foreach (Type t in Pantallas) componentes.Add((MonoBehaviour)Agregar(Raiz(t.Name), t));
-        foreach (string nombre in new[] { "Formulario1", "Formulario2" }) Hijo(nombre, C<FormulariosHandler>().transform);
+        foreach (string nombre in new[] { "Formulario1", "Formulario2" }) Hijo(nombre, Componente<FormulariosHandler>().transform);
         foreach (MonoBehaviour c in componentes) Llenar(c);
         Ajustes();
         Eventos();
@@ -43,7 +43,7 @@ public class Escena
             Raices.First(r => r.name == t.Name).SetActive(true);
     }
 
-    public T C<T>() => componentes.OfType<T>().First();
+    public T Componente<T>() => componentes.OfType<T>().First();
 
     GameObject Raiz(string nombre)
     {
@@ -141,7 +141,7 @@ public class Escena
     // Lo que una regla general no puede saber.
     void Ajustes()
     {
-        foreach (MonoBehaviour login in new MonoBehaviour[] { C<LoginHandler>(), C<ModalAdmin>() })
+        foreach (MonoBehaviour login in new MonoBehaviour[] { Componente<LoginHandler>(), Componente<ModalAdmin>() })
         {
             var clave = (TMP_InputField)Leer(login, "passwordInputField");
             clave.contentType = TMP_InputField.ContentType.Password;
@@ -149,7 +149,7 @@ public class Escena
         }
 
         // Los valores que se suman son otros que el resultado del cálculo.
-        C<InpunfieldConCalculo>().valores = new[] { ScriptableObject.CreateInstance<SOFloat>(), ScriptableObject.CreateInstance<SOFloat>() };
+        Componente<InpunfieldConCalculo>().valores = new[] { ScriptableObject.CreateInstance<SOFloat>(), ScriptableObject.CreateInstance<SOFloat>() };
 
         var factura = Prefab<FilaFactura>();
         factura.Cantidad_Input.onValueChanged.AddListener(factura.UpdateCantidad);
@@ -189,12 +189,12 @@ public class Escena
 
     void Eventos()
     {
-        var login = C<LoginHandler>();
-        var home = C<HomeHandler>();
-        var modal = C<ModalHandler>();
-        var operadores = C<ServicioOperadorHandler>();
-        var facturas = C<FacturasNegocioHandler>();
-        DataManager datos = C<DataManager>();
+        var login = Componente<LoginHandler>();
+        var home = Componente<HomeHandler>();
+        var modal = Componente<ModalHandler>();
+        var operadores = Componente<ServicioOperadorHandler>();
+        var facturas = Componente<FacturasNegocioHandler>();
+        DataManager datos = Componente<DataManager>();
 
         Al("CargaInicialCompleta", () =>
         {
@@ -202,26 +202,26 @@ public class Escena
             home.gameObject.SetActive(true);
             login.gameObject.SetActive(false);
         });
-        Al("CotizacionesRecibidas", C<CotizacionesHandler>().ActualizarListaCotizaciones);
-        Al("DocumentosRecibidos", C<DocumentosHandler>().ActualizarListaDocumentos);
+        Al("CotizacionesRecibidas", Componente<CotizacionesHandler>().ActualizarListaCotizaciones);
+        Al("DocumentosRecibidos", Componente<DocumentosHandler>().ActualizarListaDocumentos);
         Al("FacturasRecibidas", () =>
         {
             facturas.ListarFacturas();
             facturas.UpdateValorTotalStock();
             facturas.PanelCargaFactura.SetActive(false);
         });
-        Al("OrdenesRecibidas", C<ListasOTHandler>().ActualizarListaOrdenes);
-        Al("OrdenDeTrabajoRecibida", C<OTHandler>().MostrarOT);
+        Al("OrdenesRecibidas", Componente<ListasOTHandler>().ActualizarListaOrdenes);
+        Al("OrdenDeTrabajoRecibida", Componente<OTHandler>().MostrarOT);
         Al("OperadoresRecibidos", operadores.ActualizarListaOperadores);
-        Al("ServiciosRecibidos", C<ServiciosHandler>().ListarServicios);
-        Al("TiposServicioRecibidos", C<ServiciosHandler>().ListarServicios);
-        Al("PagosDelDiaRecibidos", C<ReporteDelDia>().ActualizarListaVentas);
-        Al("RetirosDelDiaRecibidos", C<ReporteDelDia>().SumarTotalEnRetiros);
-        Al("TotalesDelMesRecibidos", C<ReporteDelMes>().ActualizarListaVentas);
-        Al("RetirosDelMesRecibidos", C<ReporteDelMes>().SumarTotalEnRetiros);
+        Al("ServiciosRecibidos", Componente<ServiciosHandler>().ListarServicios);
+        Al("TiposServicioRecibidos", Componente<ServiciosHandler>().ListarServicios);
+        Al("PagosDelDiaRecibidos", Componente<ReporteDelDia>().ActualizarListaVentas);
+        Al("RetirosDelDiaRecibidos", Componente<ReporteDelDia>().SumarTotalEnRetiros);
+        Al("TotalesDelMesRecibidos", Componente<ReporteDelMes>().ActualizarListaVentas);
+        Al("RetirosDelMesRecibidos", Componente<ReporteDelMes>().SumarTotalEnRetiros);
         Al("StockRotacionRecibido", () =>
         {
-            C<StockNegocioHandler>().MostrarStock();
+            Componente<StockNegocioHandler>().MostrarStock();
             facturas.UpdateValorTotalStock();
         });
         Al("OnCargaScreen", () => carga.SetActive(true));
@@ -234,8 +234,8 @@ public class Escena
             modal.UpdateOutText(texto);
         });
 
-        AlId("FilaOrdenTrabajo.SeleccionarOT", C<OTHandler>().CargarOT);
-        AlId("FilaVoucher.SeleccionarVoucher", C<CotizacionesHandler>().CargarCotizacion);
+        AlId("FilaOrdenTrabajo.SeleccionarOT", Componente<OTHandler>().CargarOT);
+        AlId("FilaVoucher.SeleccionarVoucher", Componente<CotizacionesHandler>().CargarCotizacion);
         AlId("FilaServicio.AgregarServicio", operadores.AgregarItemOperadorServicio);
         AlId("Fila_ServicioOperador.QuitarServicio", operadores.RemoverOperadorServicio);
         AlId("FilaDocumento.SeleccionarVoucher", id => datos.documentoConsultado = datos.documentoParaImpresion = datos.ObtenerDocumentoPorId(id));

@@ -105,7 +105,7 @@ public class ImpresionTests : IDisposable
         Assert.Contains($"<strong>TOTAL GENERAL:</strong> ${25000m:N0}\n", html);
 
         e.Correr("ListasOTHandler.ColumnTransform.1.Seleccionar");
-        var items = e.C<DataManager>().OTActual.ListaItem.Items;
+        var items = e.Componente<DataManager>().OTActual.ListaItem.Items;
         items.AddRange(Enumerable.Repeat(items[1], 45));
         string[] paginas = Imprimir("PrinterSelector.PrintOT").Split('\f');
         Assert.Contains("No disponible\n", paginas[0] + paginas[1]);
@@ -149,7 +149,7 @@ public class ImpresionTests : IDisposable
             new ItemVendidoViewModel { TipoItem = 2, Categoria = 2, Cantidad = 1, ValorTotal = 25000 },
             new ItemVendidoViewModel { TipoItem = 3, Cantidad = 1, ValorTotal = 3000 }
         };
-        var impresora = e.C<PrinterSelector>();
+        var impresora = e.Componente<PrinterSelector>();
         impresora.GenerarHTMLResumenPorCategoriaYAbrir(vendidos);
         impresora.GenerarExcelResumenPorCategoria(vendidos);
 

@@ -43,7 +43,7 @@ sealed class EscenaDePrueba : IDisposable
         Correr("LoginHandler.Rut_field.inputField = " + rut, "LoginHandler.passwordInputField = " + clave, "LoginHandler.Login");
 
     // El componente de la escena, para lo que un llamador le entrega y una línea escrita no puede (p. ej. una lista).
-    public T C<T>() => escena.C<T>();
+    public T Componente<T>() => escena.Componente<T>();
 
     public void Dispose()
     {
