@@ -312,10 +312,8 @@ public partial class ApiController : MonoBehaviour
 
             JSONArray arrayProveedor = response["objetoGenerico"].AsArray;
 
-            foreach (JSONNode nodeProveedor in arrayProveedor)
+            foreach (JSONNode proveedor in arrayProveedor)
             {
-                JSONNode proveedor = nodeProveedor as JSONNode;
-
                 List<int> idProductosProveedor = null;
                 if (proveedor["idProductosProveedor"] != null && proveedor["idProductosProveedor"].IsArray)
                 {

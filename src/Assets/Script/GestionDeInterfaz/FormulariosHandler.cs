@@ -31,7 +31,7 @@ public class FormulariosHandler : MonoBehaviour
         // If none is active, deactivate the parent
         if (!anotherActive)
         {
-            base.gameObject.SetActive(false);
+            gameObject.SetActive(false);
         }
     }
 }

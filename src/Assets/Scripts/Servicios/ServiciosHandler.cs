@@ -202,7 +202,7 @@ public class ServiciosHandler : MonoBehaviour
             f.Bonificacion.text = "No ingresada";
         }
 
-        f.HH.text = ConvertirMinutosAHoras((int)s.Minutos);
+        f.HH.text = ConvertirMinutosAHoras(s.Minutos);
         f.SetId(s.Id);
     }
     public void AplicarFiltros()

@@ -705,7 +705,7 @@ public class PrinterSelector : MonoBehaviour
 
         string nombreDocumento = ParsearIdTipoDocumento(doc.IdTipoDocumento);
         string numDocumento = doc.NumeroDocumento.ToString();
-        string modoPago = doc.IdTipoPago == 0 ? "" : ParsearTipoDePago((int)doc.IdTipoPago);
+        string modoPago = doc.IdTipoPago == 0 ? "" : ParsearTipoDePago(doc.IdTipoPago);
 
         // Logo base64 desde Resources
         string logoBase64 = "";
@@ -719,7 +719,7 @@ public class PrinterSelector : MonoBehaviour
 
         foreach (var item in items)
         {
-            string cantidad = FormatearDecimal((decimal)item.Cantidad);
+            string cantidad = FormatearDecimal(item.Cantidad);
             string unitario = FormatearDecimal(item.PrecioUnitario);
             string descuento = (item.DescuentoTotal.HasValue && item.DescuentoTotal > 0) ? "-$ " + FormatearDecimal(item.DescuentoTotal.Value) : "";
             string total = "$" + FormatearDecimal(item.ValorTotal);
@@ -876,7 +876,7 @@ public class PrinterSelector : MonoBehaviour
 
             if (doc.IdTipoPago != 0)
             {
-                string modoPago = ParsearTipoDePago((int)doc.IdTipoPago); // Centrar el texto
+                string modoPago = ParsearTipoDePago(doc.IdTipoPago); // Centrar el texto
                 SizeF modoPagoSize = e.Graphics.MeasureString("Tipo de pago: " + modoPago, headerFont);
                 float modoPagoX = e.MarginBounds.Left + (e.MarginBounds.Width - modoPagoSize.Width) / 2;
                 e.Graphics.DrawString("Tipo de pago: " + modoPago, headerFont, Brushes.Black, modoPagoX, y);

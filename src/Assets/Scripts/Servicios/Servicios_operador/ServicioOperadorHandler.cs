@@ -217,7 +217,7 @@ public class ServicioOperadorHandler : MonoBehaviour
 
     private void PopularDatosItem(Fila_ServicioOperador f, OperadorServicio os)
     {
-        var servicioPadre = DataManager.Instance.ObtenerServicioPorId((int)os.IdServicio);
+        var servicioPadre = DataManager.Instance.ObtenerServicioPorId(os.IdServicio);
 
         f.SetId(servicioPadre.Id);
         f.InstanciaId = ++instanciaCounter;
@@ -236,7 +236,7 @@ public class ServicioOperadorHandler : MonoBehaviour
 
         f.Nombre.text = servicioPadre.Nombre;
         f._operadorServicio = os;
-        f.TiempoEstimado.text = ConvertirMinutosAHoras((int)servicioPadre.Minutos);
+        f.TiempoEstimado.text = ConvertirMinutosAHoras(servicioPadre.Minutos);
     }
 
     public void CalcularTotalesCarro()
@@ -246,9 +246,9 @@ public class ServicioOperadorHandler : MonoBehaviour
 
         foreach (var opServicio in operadoresActuales)
         {
-            var servicio = DataManager.Instance.ObtenerServicioPorId((int)opServicio.IdServicio);
+            var servicio = DataManager.Instance.ObtenerServicioPorId(opServicio.IdServicio);
 
-            totalTiempo += (int)servicio.Minutos;
+            totalTiempo += servicio.Minutos;
             cantidadTotalSerivios++;
         }
         CantidadTotalServicios.text = $"{cantidadTotalSerivios}";
