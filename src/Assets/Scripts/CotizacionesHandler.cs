@@ -71,7 +71,7 @@ public class CotizacionesHandler : MonoBehaviour
     public void SolicitarCotizaciones()
     {
         OnCargaScreen.Raise();
-        ApiController.Instance.ObtenerDocumentosPorTipoYSucursal(DataManager.Instance.sucursalActual.id, 4);
+        ApiController.Instance.ObtenerDocumentosPorTipoYSucursal(DataManager.Instance.sucursalActual.id, (int)TipoDocumentoEnum.Cotizacion);
     }
 
     public void ActualizarListaCotizaciones()

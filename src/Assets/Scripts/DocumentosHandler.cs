@@ -55,7 +55,7 @@ public class DocumentosHandler : MonoBehaviour
     public void SolicitarDocumentos()
     {
         OnCargaScreen.Raise();
-        ApiController.Instance.ObtenerDocumentosPorTipos(DataManager.Instance.sucursalActual.id, new List<int> { 1, 2 });
+        ApiController.Instance.ObtenerDocumentosPorTipos(DataManager.Instance.sucursalActual.id, new List<int> { (int)TipoDocumentoEnum.FacturaElectronica, (int)TipoDocumentoEnum.BoletaElectronica });
     }
 
     public void ActualizarListaDocumentos()
@@ -218,18 +218,18 @@ public class DocumentosHandler : MonoBehaviour
         {
             switch (idTipoDocumento)
             {
-                case 1: return "Factura";
-                case 2: return "Boleta";
-                case 3: return "Guía de despacho";
-                case 4: return "Cotización";
-                case 5: return "Voucher - Venta de Sala";
-                case 6: return "Comprobante de pago";
-                case 7: return "Factura de Compra Guardada";
-                case 8: return "Factura de Compra Ingresada";
-                case 13: return "Voucher - Orden de trabajo";
-                case 14: return "Nota de Credito";
-                case 15: return "Reserva de Stock";
-                case 16: return "Voucher Anulado";
+                case (int)TipoDocumentoEnum.FacturaElectronica: return "Factura";
+                case (int)TipoDocumentoEnum.BoletaElectronica: return "Boleta";
+                case (int)TipoDocumentoEnum.GuiaDespachoElectronica: return "Guía de despacho";
+                case (int)TipoDocumentoEnum.Cotizacion: return "Cotización";
+                case (int)TipoDocumentoEnum.Voucher_VenSala: return "Voucher - Venta de Sala";
+                case (int)TipoDocumentoEnum.ComprobanteDePago: return "Comprobante de pago";
+                case (int)TipoDocumentoEnum.Proforma: return "Factura de Compra Guardada";
+                case (int)TipoDocumentoEnum.Compra: return "Factura de Compra Ingresada";
+                case (int)TipoDocumentoEnum.Voucher_OT: return "Voucher - Orden de trabajo";
+                case (int)TipoDocumentoEnum.NotaCredito: return "Nota de Credito";
+                case (int)TipoDocumentoEnum.ReservaStock: return "Reserva de Stock";
+                case (int)TipoDocumentoEnum.VoucherAnulado: return "Voucher Anulado";
                 default: return "Desconocido";
             }
         }

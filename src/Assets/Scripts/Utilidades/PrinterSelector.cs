@@ -774,7 +774,7 @@ public class PrinterSelector : MonoBehaviour
             </table>
 
             <p style='text-align:center; margin-top:20px;'>Fecha de Emisión: {doc.FechaEmision:dd/MM/yyyy HH:mm}</p>
-            {(doc.IdTipoDocumento == 4 ? "<p><em>Esta cotización no genera una reserva de stock, los productos señalados pueden no estar disponibles en el futuro y los precios referidos pueden variar.</em></p>" : "")}
+            {(doc.IdTipoDocumento == (int)TipoDocumentoEnum.Cotizacion ? "<p><em>Esta cotización no genera una reserva de stock, los productos señalados pueden no estar disponibles en el futuro y los precios referidos pueden variar.</em></p>" : "")}
         </body>
         </html>";
 
@@ -983,7 +983,7 @@ public class PrinterSelector : MonoBehaviour
             float fechaX = e.MarginBounds.Left + (e.MarginBounds.Width - fechaSize.Width) / 2;
             e.Graphics.DrawString(fechaCreacion, detailFont, Brushes.Black, fechaX, y);
             y += 10;
-            if (doc.IdTipoDocumento == 4)
+            if (doc.IdTipoDocumento == (int)TipoDocumentoEnum.Cotizacion)
             {
                 string waitText = "Esta cotizacion no genera una reserva de stock, los productos señalados pueden no estar disponibles en el futuro y los precios referidos pueden variar.";
                 y = PrintWrappedText(e, waitText, detailTitleFont, Brushes.Black, x, y, 40, detailHeight);
@@ -1888,9 +1888,9 @@ public class PrinterSelector : MonoBehaviour
 
 
 
-        decimal totalProductos = ventasActuales.Where(i => i.TipoItem == 1).Sum(i => i.ValorTotal);
-        decimal totalServicios = ventasActuales.Where(i => i.TipoItem == 2).Sum(i => i.ValorTotal);
-        decimal totalCargos = ventasActuales.Where(i => i.TipoItem != 1 && i.TipoItem != 2).Sum(i => i.ValorTotal);
+        decimal totalProductos = ventasActuales.Where(i => i.TipoItem == (int)TipoItemEnum.Producto).Sum(i => i.ValorTotal);
+        decimal totalServicios = ventasActuales.Where(i => i.TipoItem == (int)TipoItemEnum.Servicio).Sum(i => i.ValorTotal);
+        decimal totalCargos = ventasActuales.Where(i => i.TipoItem != (int)TipoItemEnum.Producto && i.TipoItem != (int)TipoItemEnum.Servicio).Sum(i => i.ValorTotal);
         decimal totalGeneral = ventasActuales.Sum(i => i.ValorTotal);
 
         var sb = new StringBuilder();
@@ -1933,9 +1933,9 @@ public class PrinterSelector : MonoBehaviour
         var agrupado = ventasActuales
             .GroupBy(item => ObtenerNombreCategoria(item));
 
-        decimal totalProductos = ventasActuales.Where(i => i.TipoItem == 1).Sum(i => i.ValorTotal);
-        decimal totalServicios = ventasActuales.Where(i => i.TipoItem == 2).Sum(i => i.ValorTotal);
-        decimal totalCargos = ventasActuales.Where(i => i.TipoItem != 1 && i.TipoItem != 2).Sum(i => i.ValorTotal);
+        decimal totalProductos = ventasActuales.Where(i => i.TipoItem == (int)TipoItemEnum.Producto).Sum(i => i.ValorTotal);
+        decimal totalServicios = ventasActuales.Where(i => i.TipoItem == (int)TipoItemEnum.Servicio).Sum(i => i.ValorTotal);
+        decimal totalCargos = ventasActuales.Where(i => i.TipoItem != (int)TipoItemEnum.Producto && i.TipoItem != (int)TipoItemEnum.Servicio).Sum(i => i.ValorTotal);
         decimal totalGeneral = ventasActuales.Sum(i => i.ValorTotal);
 
         var csv = new StringBuilder();
