@@ -57,7 +57,7 @@ public class FacturasNegocioHandler : MonoBehaviour
 
   int idProducto;
 
-  decimal DescuentoUnitaroUltimaFactura;
+  decimal DescuentoUnitarioUltimaFactura;
 
   decimal CostoUltimaFactura;
 
@@ -75,7 +75,7 @@ public class FacturasNegocioHandler : MonoBehaviour
 
   public decimal GetDescuentosUltimaFactura()
   {
-    return DescuentoUnitaroUltimaFactura;
+    return DescuentoUnitarioUltimaFactura;
   }
 
   public decimal GetCostoCostoUltimaFactura()
@@ -115,7 +115,7 @@ public class FacturasNegocioHandler : MonoBehaviour
     facturasConsultadas = DataManager.Instance.factrurasIngresadas.OrderByDescending(f => f.FechaEmision).ToList();
     CostoPromedioPonderado = CalcularCostoPromedioPonderado(idProducto);
     CostoUltimaFactura = CalcularPrecioUltimaFactura(idProducto);
-    DescuentoUnitaroUltimaFactura = CalcularDescuentoUltimaFactura(idProducto);
+    DescuentoUnitarioUltimaFactura = CalcularDescuentoUltimaFactura(idProducto);
     UpdateCostoUltimaFactura();
     UpdateCostoPromedioPonderado();
     facturasOutText.text = "";
@@ -134,9 +134,9 @@ public class FacturasNegocioHandler : MonoBehaviour
     foreach (var factura in facturasConsultadas)
     {
       // Encontrar el item correspondiente al producto
-      var item = factura.ListaItem.Items.Where((Item item) => item.Codigo == idProducto);
+      var items = factura.ListaItem.Items.Where(item => item.Codigo == idProducto);
       // Sumar el costo total y la cantidad
-      foreach (var i in item)
+      foreach (var i in items)
       {
         sumaTotalCostos += i.Cantidad * i.PrecioUnitario;
         cantidadTotal += i.Cantidad;
@@ -157,7 +157,7 @@ public class FacturasNegocioHandler : MonoBehaviour
     foreach (var factura in facturasConsultadas.OrderByDescending(f => f.FechaEmision))
     {
       // Buscar el item en la lista de items de la factura
-      var item = factura.ListaItem.Items.FirstOrDefault((Item i) => i.Codigo == idProducto);
+      var item = factura.ListaItem.Items.FirstOrDefault(i => i.Codigo == idProducto);
 
       // Si se encuentra el producto, retornar el precio unitario
       if (item != null)
@@ -175,7 +175,7 @@ public class FacturasNegocioHandler : MonoBehaviour
     foreach (var factura in facturasConsultadas.OrderByDescending(f => f.FechaEmision))
     {
       // Buscar el item en la lista de items de la factura
-      var item = factura.ListaItem.Items.FirstOrDefault((Item i) => i.Codigo == idProducto);
+      var item = factura.ListaItem.Items.FirstOrDefault(i => i.Codigo == idProducto);
 
       // Si se encuentra el producto, calcular y retornar el descuento unitario
       if (item != null)
@@ -293,7 +293,7 @@ public class FacturasNegocioHandler : MonoBehaviour
     CostoUltimaFactura = 0;
     CostoPromedioPonderado = 0;
     ValorTotalEnStock = 0;
-    DescuentoUnitaroUltimaFactura = 0;
+    DescuentoUnitarioUltimaFactura = 0;
     CostoUltimaFacturaText.text = "";
     CostoPromedioPonderadoText.text = "";
     idProducto = 0;

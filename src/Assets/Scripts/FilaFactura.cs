@@ -22,7 +22,7 @@ public class FilaFactura : MonoBehaviour
   public TMP_InputField Valor_Input;
 
   public TMP_InputField[] Inputs;
-  string Descripccion = "";
+  string descripcion = "";
   string codInterno = "";
   string codProveedor = "";
 
@@ -397,7 +397,7 @@ public class FilaFactura : MonoBehaviour
   // Método para establecer la descripción de la fila
   public void SetDescripcion(string desc)
   {
-    Descripccion = desc;
+    descripcion = desc;
     Descripcion_Input.text = desc;
   }
 
@@ -405,7 +405,7 @@ public class FilaFactura : MonoBehaviour
   public string GetDescripcion()
   {
 
-    return Descripccion;
+    return descripcion;
   }
 
 

@@ -154,7 +154,7 @@ public class ListasOTHandler : MonoBehaviour
 
             int numeroOrden = i + 1;
 
-            PopularDatosoOrden(numeroOrden, newOrden, orden);
+            PopularDatosOrden(numeroOrden, newOrden, orden);
 
             if (i % 2 == 0)
             {
@@ -170,7 +170,7 @@ public class ListasOTHandler : MonoBehaviour
         ActualizarTextoPaginacion();  // Actualiza el texto de paginación
     }
 
-    private void PopularDatosoOrden(int pos, FilaOrdenTrabajo f, OrdenDeTrabajo o)
+    private void PopularDatosOrden(int pos, FilaOrdenTrabajo f, OrdenDeTrabajo o)
     {
         Color color = GetColorPorEstado(o.IdEstadoOT);
         f.Numero.text = pos.ToString();

@@ -51,13 +51,13 @@ public class LoginHandler : MonoBehaviour
         warning = "Revisar los siguientes valores : ";
 
 
-        string aux = Rut_field.GetInput();
-        string aux2 = Password_field.GetInput();
+        string rut = Rut_field.GetInput();
+        string password = Password_field.GetInput();
 
-        if (aux != "" && Rut.ValidaRut(aux))
+        if (rut != "" && Rut.ValidaRut(rut))
         {
-            ColaboradorLogin.rut = aux;
-            PlayerPrefs.SetString(LastRutKey, aux);
+            ColaboradorLogin.rut = rut;
+            PlayerPrefs.SetString(LastRutKey, rut);
             PlayerPrefs.Save();
         }
         else
@@ -66,8 +66,8 @@ public class LoginHandler : MonoBehaviour
             bandera = false;
         }
 
-        if (!string.IsNullOrEmpty(aux2))
-        { ColaboradorLogin.password = aux2; }
+        if (!string.IsNullOrEmpty(password))
+        { ColaboradorLogin.password = password; }
         else 
         { 
             warning += " Ingrese su clave de acceso,";

@@ -240,10 +240,10 @@ public class ServiciosHandler : MonoBehaviour
         }
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log(_string);
-        OutConsultaText.text = _string;
+        Debug.Log(mensaje);
+        OutConsultaText.text = mensaje;
     }
 
     public void PopulateDropdownPlazas()

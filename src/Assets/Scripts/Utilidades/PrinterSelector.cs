@@ -445,7 +445,7 @@ public class PrinterSelector : MonoBehaviour
         decimal totalTarjetaCredito = importesDelDia.Sum(p => p.TarjetaCredito);
         decimal totalTarjetaDebito = importesDelDia.Sum(p => p.TarjetaDebito);
         decimal totalTransferencia = importesDelDia.Sum(p => p.TransferenciaBancaria);
-        decimal totalChequea = importesDelDia.Sum(p => p.Cheque);
+        decimal totalCheque = importesDelDia.Sum(p => p.Cheque);
         decimal totalCuentaCorriente = importesDelDia.Sum(p => p.CuentaCorriente);
         decimal totalGeneral = importesDelDia.Sum(p => p.TotalPagado);
 
@@ -509,7 +509,7 @@ public class PrinterSelector : MonoBehaviour
                 <tr><td>Crédito: ${totalTarjetaCredito:N0}</td></tr>
                 <tr><td>Débito: ${totalTarjetaDebito:N0}</td></tr>
                 <tr><td>Transferencias: ${totalTransferencia:N0}</td></tr>
-                <tr><td>Cheque: ${totalChequea:N0}</td></tr>
+                <tr><td>Cheque: ${totalCheque:N0}</td></tr>
                 <tr><td>Cta. Corriente: ${totalCuentaCorriente:N0}</td></tr>
                 <tr><td><strong>Total del día: ${totalGeneral:N0}</strong></td></tr>
             </table>
@@ -653,7 +653,7 @@ public class PrinterSelector : MonoBehaviour
             decimal totalTarjetaCredito = importesDelDia.Sum(p => p.TarjetaCredito);
             decimal totalTarjetaDebito = importesDelDia.Sum(p => p.TarjetaDebito);
             decimal totalTransferencia = importesDelDia.Sum(p => p.TransferenciaBancaria);
-            decimal totalChequea = importesDelDia.Sum(p => p.Cheque);
+            decimal totalCheque = importesDelDia.Sum(p => p.Cheque);
             decimal totalCuentaCorriente = importesDelDia.Sum(p => p.CuentaCorriente);
 
             e.Graphics.DrawString("TOTALES:", sectionFont, Brushes.Black, x, y);
@@ -671,7 +671,7 @@ public class PrinterSelector : MonoBehaviour
             e.Graphics.DrawString($"Transferencias: {totalTransferencia:N0}", sectionFont, Brushes.Black, x, y);
             y += sectionHeight;
 
-            e.Graphics.DrawString($"Cheque: {totalChequea:N0}", sectionFont, Brushes.Black, x, y);
+            e.Graphics.DrawString($"Cheque: {totalCheque:N0}", sectionFont, Brushes.Black, x, y);
             y += sectionHeight;
 
             e.Graphics.DrawString($"Cta. Corriente: {totalCuentaCorriente:N0}", sectionFont, Brushes.Black, x, y);
@@ -985,8 +985,8 @@ public class PrinterSelector : MonoBehaviour
             y += 10;
             if (doc.IdTipoDocumento == (int)TipoDocumentoEnum.Cotizacion)
             {
-                string waitText = "Esta cotizacion no genera una reserva de stock, los productos señalados pueden no estar disponibles en el futuro y los precios referidos pueden variar.";
-                y = PrintWrappedText(e, waitText, detailTitleFont, Brushes.Black, x, y, 40, detailHeight);
+                string aviso = "Esta cotizacion no genera una reserva de stock, los productos señalados pueden no estar disponibles en el futuro y los precios referidos pueden variar.";
+                y = PrintWrappedText(e, aviso, detailTitleFont, Brushes.Black, x, y, 40, detailHeight);
                 y += 10;
             }
         };
@@ -1568,7 +1568,7 @@ public class PrinterSelector : MonoBehaviour
             y += lineHeight;
 
             // Forma de datos
-            var datosMon = new[]
+            var datosVehiculo = new[]
             {
                 new[] { "Patente:", !string.IsNullOrEmpty(ot.PatenteVehiculo) ? ot.PatenteVehiculo : "__________" },
                 new[] { "Marca:", !string.IsNullOrEmpty(ot.Marca) ? ot.Marca : "__________" },
@@ -1591,7 +1591,7 @@ public class PrinterSelector : MonoBehaviour
             float x_Veh = x;
             float y_Veh = y;
 
-            foreach (var fila in datosMon)
+            foreach (var fila in datosVehiculo)
             {
                 string label = fila[0];
                 string valor = fila[1];

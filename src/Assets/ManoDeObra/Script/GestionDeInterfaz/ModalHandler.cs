@@ -14,7 +14,7 @@ public class ModalHandler : MonoBehaviour
         Debug.Log("Modal Activada");
     }
 
-    public void UpdateOutText(string mesanje) { OutText.text = mesanje;}
+    public void UpdateOutText(string mensaje) { OutText.text = mensaje;}
 
     // Update is called once per frame
     void Update()

@@ -43,7 +43,7 @@ public class ServicioOperadorHandler : MonoBehaviour
 
     private int totalTiempo;
     private int instanciaCounter = 0;
-    private int cantidadTotalSerivios;
+    private int cantidadTotalServicios;
 
     public void AsignarOperarioAServicio(int idColaborador, int idServicio)
     {
@@ -242,16 +242,16 @@ public class ServicioOperadorHandler : MonoBehaviour
     public void CalcularTotalesCarro()
     {
         totalTiempo = 0;
-        cantidadTotalSerivios = 0;
+        cantidadTotalServicios = 0;
 
         foreach (var opServicio in operadoresActuales)
         {
             var servicio = DataManager.Instance.ObtenerServicioPorId(opServicio.IdServicio);
 
             totalTiempo += servicio.Minutos;
-            cantidadTotalSerivios++;
+            cantidadTotalServicios++;
         }
-        CantidadTotalServicios.text = $"{cantidadTotalSerivios}";
+        CantidadTotalServicios.text = $"{cantidadTotalServicios}";
         TiempoTotalEstimado.text = $"{ConvertirMinutosAHoras(totalTiempo)}";
     }
     public int GetTotalEstimado()
@@ -279,7 +279,7 @@ public class ServicioOperadorHandler : MonoBehaviour
     public void LimpiarTotales()
     {
         totalTiempo = 0;
-        cantidadTotalSerivios = 0;
+        cantidadTotalServicios = 0;
         TiempoTotalEstimado.text = $"";
         CantidadTotalServicios.text = $"";
     }

@@ -244,9 +244,9 @@ public class ReporteDelDia : MonoBehaviour
         f.TotalGeneral.text = p.TotalPagado.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        OutConsultaText.text = _string;
+        OutConsultaText.text = mensaje;
     }
 
     public void CalcularYActualizarTotales()

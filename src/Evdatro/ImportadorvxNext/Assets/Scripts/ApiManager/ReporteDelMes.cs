@@ -220,10 +220,10 @@ public class ReporteDelMes : MonoBehaviour
         f.TotalGeneral.text = p.TotalRecaudado.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log("RespuestaConsulta " + _string);
-        OutConsultaText.text = _string;
+        Debug.Log("RespuestaConsulta " + mensaje);
+        OutConsultaText.text = mensaje;
     }
 
     public void CalcularYActualizarTotales() 
