@@ -8,7 +8,7 @@ using UnityEngine.Networking;
 using static DataManager;
 using static SerializerHelper;
 
-// Segunda parte de ApiController: rutas, eventos, inicio de sesión, carga inicial y consultas de listas.
+// ApiController: rutas, eventos, inicio de sesión, carga inicial y consultas de listas.
 public partial class ApiController : MonoBehaviour
 {
     public static ApiController Instance;

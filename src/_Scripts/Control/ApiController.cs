@@ -121,7 +121,7 @@ public partial class ApiController : MonoBehaviour
 
     private StockResultado ConvertirJSONAStockResultado(JSONNode stockNode)
     {
-        StockResultado stock = new StockResultado
+        return new StockResultado
         {
             Id = stockNode["id"].AsInt,
             IdUbicacionStock = stockNode["idUbicacionStock"].AsInt,
@@ -141,8 +141,6 @@ public partial class ApiController : MonoBehaviour
             IdColaborador = stockNode["idColaborador"] != null && !stockNode["idColaborador"].IsNull ? stockNode["idColaborador"].AsInt : (int?)null,
             Comentario = stockNode["comentario"] != null && !stockNode["comentario"].IsNull ? stockNode["comentario"].Value : null
         };
-
-        return stock;
     }
 
     public void ActualizarStockMultiple(ListaStockParaActualizarViewModel model)
