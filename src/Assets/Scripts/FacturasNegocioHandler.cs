@@ -222,13 +222,13 @@ public class FacturasNegocioHandler : MonoBehaviour
       var fila = Instantiate(filaFacturaProducto, facturasContent);
       int pos = i + 1;
 
-      PopulateDatosStock(pos, fila, documento);
+      PopularDatosFactura(pos, fila, documento);
     }
 
     ActualizarTextoPaginacion();
   }
 
-  private void PopulateDatosStock(int pos, FilaFacturaProducto f, Documento d)
+  private void PopularDatosFactura(int pos, FilaFacturaProducto f, Documento d)
   {
 
     if (d.Id.HasValue)

@@ -150,19 +150,19 @@ public class ListasOTHandler : MonoBehaviour
         for (int i = inicio; i < final; i++)
         {
             var orden = ordenesActuales[i];
-            FilaOrdenTrabajo newOrden = Instantiate(filaOrden, ColumnTransform);
+            FilaOrdenTrabajo fila = Instantiate(filaOrden, ColumnTransform);
 
-            int numeroOrden = i + 1;
+            int pos = i + 1;
 
-            PopularDatosOrden(numeroOrden, newOrden, orden);
+            PopularDatosOrden(pos, fila, orden);
 
             if (i % 2 == 0)
             {
-                newOrden.Background.color = evenColor;
+                fila.Background.color = evenColor;
             }
             else
             {
-                newOrden.Background.color = oddColor;
+                fila.Background.color = oddColor;
             }
 
         }

@@ -156,14 +156,14 @@ public class ServiciosHandler : MonoBehaviour
         for (int i = indiceInicial; i < indiceFinal; i++)
         {
             var servicio = ServiciosActuales[i];
-            var filaservicio = Instantiate(filaServicio, ColumnTransform);
+            var fila = Instantiate(filaServicio, ColumnTransform);
             int pos = i + 1;
-            PopularDatosServicio(pos, filaservicio, servicio);
+            PopularDatosServicio(pos, fila, servicio);
 
             if (i % 2 == 0)
-                filaservicio.Background.color = evenColor;
+                fila.Background.color = evenColor;
             else
-                filaservicio.Background.color = oddColor;
+                fila.Background.color = oddColor;
         }
         ActualizarTextoPaginacion();
     }

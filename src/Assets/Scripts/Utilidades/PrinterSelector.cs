@@ -680,9 +680,9 @@ public class PrinterSelector : MonoBehaviour
             e.Graphics.DrawString($"Total del día: {totalGeneral:N0}", sectionFont, Brushes.Black, x, y);
 
             // Fecha impresión
-            string dateTime = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
+            string fechaEmision = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
             y += sectionHeight;
-            e.Graphics.DrawString($"Fecha de Emisión: {dateTime}", smallFont, Brushes.Black, x, y);
+            e.Graphics.DrawString($"Fecha de Emisión: {fechaEmision}", smallFont, Brushes.Black, x, y);
         };
 
         try
@@ -832,7 +832,7 @@ public class PrinterSelector : MonoBehaviour
             Font detailTitleFont = new Font("Courier New", 8, FontStyle.Bold); // Headers tabla
 
             float detailHeight = detailFont.GetHeight(e.Graphics);
-            float paragraphHeight = headerFont.GetHeight(e.Graphics);
+            float headerHeight = headerFont.GetHeight(e.Graphics);
 
             Texture2D logoTexture = Resources.Load<Texture2D>("Logo"); // sin extensión
             if (logoTexture != null)
@@ -892,7 +892,7 @@ public class PrinterSelector : MonoBehaviour
 
             // Casa Matriz
             e.Graphics.DrawString("Casa Matriz", headerFont, Brushes.Black, x, y);
-            y += paragraphHeight;
+            y += headerHeight;
             y = PrintWrappedText(e, $"Dirección: {emp.direccion.direccion}", detailFont, Brushes.Black, x, y, 40, detailHeight);
             y = PrintWrappedText(e, $"{emp.direccion.comuna}, {emp.direccion.ciudad}", detailFont, Brushes.Black, x, y, 40, detailHeight);
             y = PrintWrappedText(e, $"Teléfono: {emp.contacto.telefono_principal}", detailFont, Brushes.Black, x, y, 40, detailHeight);
