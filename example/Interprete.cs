@@ -13,7 +13,7 @@ using UnityEngine.UI;
 // Una ruta parte del nombre de un objeto de la escena y sigue por campos, propiedades, hijos por nombre e índices.
 public class Interprete
 {
-    const BindingFlags Todos = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+    const BindingFlags Declarados = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
     readonly Escena escena;
 
     public Interprete(Escena escena) => this.escena = escena;
@@ -54,7 +54,7 @@ public class Interprete
     {
         for (; t != null; t = t.BaseType)
         {
-            MemberInfo m = (MemberInfo)t.GetField(nombre, Todos) ?? t.GetProperty(nombre, Todos);
+            MemberInfo m = (MemberInfo)t.GetField(nombre, Declarados) ?? t.GetProperty(nombre, Declarados);
             if (m != null) return m;
         }
         return null;

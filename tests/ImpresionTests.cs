@@ -143,10 +143,10 @@ public class ImpresionTests : IDisposable
     {
         var vendidos = new List<ItemVendidoViewModel>
         {
-            new ItemVendidoViewModel { TipoItem = 1, Categoria = 1, Cantidad = 2, ValorTotal = 11980 },
-            new ItemVendidoViewModel { TipoItem = 1, Categoria = 2, Cantidad = 2, ValorTotal = 55081 },
-            new ItemVendidoViewModel { TipoItem = 1, Categoria = 1, Cantidad = 1, ValorTotal = 7990 },
-            new ItemVendidoViewModel { TipoItem = 2, Categoria = 2, Cantidad = 1, ValorTotal = 25000 },
+            new ItemVendidoViewModel { TipoItem = (int)TipoItemEnum.Producto, Categoria = 1, Cantidad = 2, ValorTotal = 11980 },
+            new ItemVendidoViewModel { TipoItem = (int)TipoItemEnum.Producto, Categoria = 2, Cantidad = 2, ValorTotal = 55081 },
+            new ItemVendidoViewModel { TipoItem = (int)TipoItemEnum.Producto, Categoria = 1, Cantidad = 1, ValorTotal = 7990 },
+            new ItemVendidoViewModel { TipoItem = (int)TipoItemEnum.Servicio, Categoria = 2, Cantidad = 1, ValorTotal = 25000 },
             new ItemVendidoViewModel { TipoItem = 3, Cantidad = 1, ValorTotal = 3000 }
         };
         var impresora = e.Componente<PrinterSelector>();
