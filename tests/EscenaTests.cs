@@ -73,6 +73,8 @@ public class EscenaTests
         Assert.Equal(1, Filas(s));
         Assert.Contains("| 1005 | FGHJ90 | Versa | 11.111.111-1 | Juan Pérez | Ana Rojas | Cancelado | Cliente no responde\n", s);
         Assert.EndsWith("totalElementosText: 5\n", s);
+        Assert.Contains("TotalPaginasText: 0\ntotalElementosText: 0\nbotonPaginaSiguiente: deshabilitado\nbotonPaginaAnterior: deshabilitado\n",
+            e.Correr("ListasOTHandler.Descripcion_Input = ninguna", "tecla Return", "ver ListasOTHandler"));
     }
 
     [Fact]
@@ -97,7 +99,7 @@ public class EscenaTests
             "fila: 1 | Cambio de aceite | Luis Muñoz | 30 min | Sin iniciar\nfila: 2 | Cambio de filtro de aire | Sin Operador Asignado! | 20 min | En proceso\n", s);
         Assert.Contains("NumeroOTText: N° OT : 1001\n", s);
         Assert.Contains("AvisoCambiosText: Cambios sin guardar\n", s);
-        Assert.Contains("Modal: Debe asignar un operador por servicio : .", s);
+        Assert.Contains("Modal: Debe asignar un operador por servicio.\n", s);
 
         s = e.Correr("ServicioOperadorHandler.FinalizarServicios", "ver ServicioOperadorHandler.ItemsTransform");
         Assert.Equal(2, s.Split('\n').Count(l => l.EndsWith("| Finalizado")));
@@ -105,6 +107,8 @@ public class EscenaTests
             "ListasOTHandler.ColumnTransform.4.Seleccionar", "ver ServicioOperadorHandler");
         Assert.Contains("fila: 2 | Cambio de filtro de aire | Carla Díaz | 20 min | Finalizado | deshabilitado | deshabilitado\nCambiarSupervisor: deshabilitado", s);
         Assert.DoesNotContain("deshabilitado\n", e.Correr("ListasOTHandler.ColumnTransform.1.Seleccionar", "ver ServicioOperadorHandler.CambiarSupervisor"));
+        Assert.Contains("TotalPaginasText: 0\ntotalElementosText: 0\n", e.Correr("ServicioOperadorHandler.ItemsTransform.1.BotonQuitar.onClick.Invoke",
+            "ServicioOperadorHandler.ItemsTransform.1.BotonQuitar.onClick.Invoke", "ver ServicioOperadorHandler"));
     }
 
     [Fact]
@@ -121,6 +125,13 @@ public class EscenaTests
         Assert.Equal(1, Filas(s));
         Assert.Contains("NumeroDocumentoText: N. Documento : 102\nRut_Text: Rut : 22.222.222-2\nNombreCliente_Text: Cliente : María González\n", s);
         Assert.EndsWith("[BotonVoucher]\n[BotonModificarVoucher]\nCarroText: 2 x AC-5W30 Aceite 5W30 4 litros = 55.081\n1 x FR-010 Filtro de aire = 7.990\nTotalText: Total : 63.071\n", s);
+
+        // Sin receptor, la cotización igual se carga; un filtro sin resultados deja las páginas en cero.
+        e.Componente<DataManager>().documentos.ForEach(d => d.RutReceptor = d.NombreReceptor = null);
+        s = e.Correr("CotizacionesHandler.ColumnTransform.1.onClick.Invoke", "ver CotizacionesHandler", "ver PosHandler.TotalText",
+            "CotizacionesHandler.searchNombre = nadie", "CotizacionesHandler.AplicarFiltrosVoucher", "ver CotizacionesHandler.TotalPaginasText");
+        Assert.Contains("Rut_Text: Rut : \nNombreCliente_Text: Cliente : \n", s);
+        Assert.EndsWith("TotalText: Total : 63.071\nTotalPaginasText: 0\n", s);
     }
 
     [Fact]
@@ -128,7 +139,9 @@ public class EscenaTests
     {
         using var e = new EscenaDePrueba();
         e.Entrar();
-        string s = e.Correr("DocumentosHandler.gameObject.SetActive true", "DocumentosHandler.SolicitarDocumentos", "ver DocumentosHandler.ColumnTransform");
+        string s = e.Correr("DocumentosHandler.gameObject.SetActive true", "DocumentosHandler.botonPaginaSiguiente.onClick.Invoke",
+            "DocumentosHandler.SolicitarDocumentos", "ver DocumentosHandler.ColumnTransform");
+        Assert.DoesNotContain("Exception", s);
         Assert.Equal(new[] { "5001 Factura", "5002 Factura", "7001 Boleta", "7002 Boleta", "7003 Boleta" },
             s.Split('\n').Where(l => l.StartsWith("fila:")).Select(l => l.Substring(6, 5) + l.Split('|')[1].Trim()));
         s = e.Correr("DocumentosHandler.searchCodInterno = pf-200", "DocumentosHandler.AplicarFiltrosVoucher", "ver DocumentosHandler.ColumnTransform",
@@ -136,6 +149,8 @@ public class EscenaTests
         Assert.Equal(1, Filas(s));
         Assert.Contains("fila: 5002 | Factura |", s);
         Assert.EndsWith("totalElementosText: 5\n", s);
+        Assert.Contains("TotalPaginasText: 0\ntotalElementosText: 0\nbotonPaginaSiguiente: deshabilitado\nbotonPaginaAnterior: deshabilitado\n",
+            e.Correr("DocumentosHandler.searchNombre = nadie", "DocumentosHandler.AplicarFiltrosVoucher", "ver DocumentosHandler"));
     }
 
     [Fact]
@@ -167,8 +182,12 @@ public class EscenaTests
             "tecla Delete", "ver ServiciosHandler.ColumnTransform");
         Assert.Equal("[Encabezado]\nfila: 1 | 3 | Frenos | Cambio de pastillas | Cambio de pastillas delanteras | 25.000 | 5.000 | 1 Hora 30 min\n", s);
 
-        s = e.Correr("ServiciosHandler.LimpiarFiltros", "ServiciosHandler.PlazasDropdown.dropdown = Valparaíso", "ServiciosHandler.SucursalDropdown.dropdown = Viña del Mar",
+        s = e.Correr("ServiciosHandler.LimpiarFiltros", "ServiciosHandler.PlazasDropdown.dropdown = Valparaíso", "ServiciosHandler.SucursalDropdown.dropdown = Quilpué",
             "ServiciosHandler.RecargarSucursales", "ver ServiciosHandler");
+        Assert.Contains("0 Servicios encontrados.\n", s);
+        Assert.Contains("TotalPaginasText: 0\ntotalElementosText: 0\n", s);
+        s = e.Correr("ServiciosHandler.SucursalDropdown.dropdown = Viña del Mar", "ServiciosHandler.RecargarSucursales", "ver ServiciosHandler");
+        Assert.DoesNotContain("0 Servicios encontrados.", s);
         Assert.Contains("[Encabezado]\nfila: 1 | 7 | Mantención | Cambio de aceite | Cambio de aceite y filtro | 15.500 | No ingresada | 30 min\n" +
             "dropdown: Valparaíso\ndropdown: Viña del Mar\n", s);
     }
@@ -190,6 +209,10 @@ public class EscenaTests
         Assert.Contains("TotalRetiros: 20.000\nTotalDiario: 90.980\n", s);
         Assert.Equal(1, Filas(s));
 
+        Assert.Contains("OutConsultaText: 0 Ventas encontradas.\ntotalElementosText: 0\n",
+            e.Correr("ReporteDelDia.date.Año = 2020", "ReporteDelDia.SolicitarListaVentas", "ver ReporteDelDia.OutConsultaText", "ver ReporteDelDia.totalElementosText"));
+        Assert.DoesNotContain("OutConsultaText", e.Correr("ReporteDelDia.date.Año = " + antes.Year, "ReporteDelDia.SolicitarListaVentas", "ver ReporteDelDia.OutConsultaText"));
+
         Assert.Contains("Modal: Error en fecha seleccionada: ", e.Correr("ReporteDelDia.date.Mes = 2", "ReporteDelDia.date.Dia = 31", "ReporteDelDia.SolicitarListaVentas"));
     }
 
@@ -207,6 +230,10 @@ public class EscenaTests
         Assert.Contains($"TotalRetiros: {retiros.ToString("N0", Es)}\nTotalDiario: {(total - retiros).ToString("N0", Es)}\n", s);
         Assert.Contains($"fila: {pagos.Length} | {hoy.ToString("dd MMM", Es)} | 10.495 | 10.495 | 0 | 139.920 | 0 | 0 | 160.910\n", s);
         Assert.EndsWith("[BotonImpresion]\n", s);
+
+        Assert.Contains("OutConsultaText: 0 Ventas encontradas.\ntotalElementosText: 0\n",
+            e.Correr("ReporteDelMes.date.Año = 2020", "ReporteDelMes.SolicitarListaVentas", "ver ReporteDelMes.OutConsultaText", "ver ReporteDelMes.totalElementosText"));
+        Assert.DoesNotContain("OutConsultaText", e.Correr("ReporteDelMes.date.Año = " + hoy.Year, "ReporteDelMes.SolicitarListaVentas", "ver ReporteDelMes.OutConsultaText"));
     }
 
     [Fact]

@@ -83,14 +83,16 @@ public class CotizacionesHandler : MonoBehaviour
     public void ListarVotizaciones()
     {
         LimpiarLista();
+        InicializarPaginacion(documentosActuales.Count);
 
         if (documentosActuales.Count == 0)
         {
             TituloText.text = "0 Cotizaciones encontrados.";
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
+            ActualizarTextoPaginacion();
             return;
         }
 
-        InicializarPaginacion(documentosActuales.Count);
         ActualizarPagina();
     }
 
@@ -163,13 +165,13 @@ public class CotizacionesHandler : MonoBehaviour
     }
     public void SiguientePagina()
     {
-        paginacion.SiguientePagina();
+        paginacion?.SiguientePagina();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
-        paginacion.PaginaAnterior();
+        paginacion?.PaginaAnterior();
         ActualizarPagina();
     }
 
@@ -194,8 +196,8 @@ public class CotizacionesHandler : MonoBehaviour
         NumeroDocumentoText.text = documentoConsultado.NumeroDocumento.ToString();
 
         NumeroDocumentoText.text = "N. Documento : "+ documentoConsultado.NumeroDocumento.ToString();
-        Rut_Text.text = "Rut : "+ documentoConsultado.RutReceptor.ToString();
-        NombreCliente_Text.text = "Cliente : "+documentoConsultado.NombreReceptor.ToString();
+        Rut_Text.text = "Rut : "+ documentoConsultado.RutReceptor;
+        NombreCliente_Text.text = "Cliente : "+documentoConsultado.NombreReceptor;
 
         POS.CargarListaCotizacion(documentoConsultado.ListaItem);
 

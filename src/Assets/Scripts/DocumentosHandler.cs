@@ -67,14 +67,16 @@ public class DocumentosHandler : MonoBehaviour
     public void ListarDocumentos()
     {
         LimpiarLista();
+        InicializarPaginacion(documentosActuales.Count);
 
         if (documentosActuales.Count == 0)
         {
             TituloText.text = "0 Documentos encontrados.";
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
+            ActualizarTextoPaginacion();
             return;
         }
 
-        InicializarPaginacion(documentosActuales.Count);
         ActualizarPagina();
     }
 
@@ -147,13 +149,13 @@ public class DocumentosHandler : MonoBehaviour
     }
     public void SiguientePagina()
     {
-        paginacion.SiguientePagina();
+        paginacion?.SiguientePagina();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
-        paginacion.PaginaAnterior();
+        paginacion?.PaginaAnterior();
         ActualizarPagina();
     }
 

@@ -119,14 +119,16 @@ public class ListasOTHandler : MonoBehaviour
     public void ListarOrdenes()
     {
         LimpiarLista();
+        InicializarPaginacion(ordenesActuales.Count);
 
         if (ordenesActuales.Count == 0)
         {
             OutText_OTs.text = "No hay Ordenes registradas este dia.";
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
+            ActualizarTextoPaginacion();
             return;
         }
 
-        InicializarPaginacion(ordenesActuales.Count);
         ActualizarPagina();
     }
     public void ActualizarPagina()// iterador al presionar botones
@@ -228,13 +230,13 @@ public class ListasOTHandler : MonoBehaviour
     // Métodos para la paginación
     public void SiguientePagina()
     {
-        paginacion.SiguientePagina();
+        paginacion?.SiguientePagina();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
-        paginacion.PaginaAnterior();
+        paginacion?.PaginaAnterior();
         ActualizarPagina();
     }
 

@@ -130,14 +130,17 @@ public class ServiciosHandler : MonoBehaviour
     public void ListarServicios()
     {
         LimpiarLista();
-        if (DataManager.Instance.servicios.Count == 0)
-        {
-            RespuestaConsulta("0 Servicios encontrados.");
-            return;
-        }
         ServiciosRegistrados = DataManager.Instance.servicios;
         ServiciosActuales = new List<Servicio>(ServiciosRegistrados);
         InicializarPaginacion(ServiciosActuales.Count);
+        if (DataManager.Instance.servicios.Count == 0)
+        {
+            RespuestaConsulta("0 Servicios encontrados.");
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
+            ActualizarTextoPaginacion();
+            return;
+        }
+        OutConsultaText.text = "";
         ActualizarPagina();
     }
     public void ActualizarPagina()

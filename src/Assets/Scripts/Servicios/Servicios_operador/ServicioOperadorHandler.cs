@@ -160,13 +160,15 @@ public class ServicioOperadorHandler : MonoBehaviour
     }
     public void ListarItems()
     {
+        InicializarPaginacion(operadoresActuales.Count);
         if (operadoresActuales.Count == 0)
         {
             RespuestaConsulta("0 Operadores encontrados.");
             LimpiarOperarios();
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
+            ActualizarTextoPaginacion();
             return;
         }
-        InicializarPaginacion(operadoresActuales.Count);
         ActualizarPagina();
     }
 
@@ -346,14 +348,14 @@ public class ServicioOperadorHandler : MonoBehaviour
     }
     public void SiguientePagina()
     {
-        paginacion.SiguientePagina();
+        paginacion?.SiguientePagina();
         LimpiarListaOperadores();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
-        paginacion.PaginaAnterior();
+        paginacion?.PaginaAnterior();
         LimpiarListaOperadores();
         ActualizarPagina();
     }
@@ -365,7 +367,7 @@ public class ServicioOperadorHandler : MonoBehaviour
         }
         else
         {
-            warning = warning.TrimEnd(',') + "."; // Trim the last comma and add a period
+            warning = warning.TrimEnd(',', ' ', ':') + "."; // Trim the last comma or colon and add a period
             Modal.Raise(warning);
             return null;
         }

@@ -154,13 +154,16 @@ public class ReporteDelDia : MonoBehaviour
     public void ListarVentas()
     {
         LimpiarListaVentas();
+        InicializarPaginacion(importesActuales.Count);
 
         if (importesActuales.Count == 0)
         {
             RespuestaConsulta("0 Ventas encontradas.");
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
+            ActualizarTextoPaginacion();
             return;
         }
-        InicializarPaginacion(importesActuales.Count);
+        RespuestaConsulta("");
         ActualizarPagina();
     }
 
@@ -213,13 +216,13 @@ public class ReporteDelDia : MonoBehaviour
 
     public void SiguientePagina()
     {
-        paginacion.SiguientePagina();
+        paginacion?.SiguientePagina();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
-        paginacion.PaginaAnterior();
+        paginacion?.PaginaAnterior();
         ActualizarPagina();
     }
 

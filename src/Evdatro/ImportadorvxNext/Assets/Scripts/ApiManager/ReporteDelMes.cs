@@ -132,13 +132,16 @@ public class ReporteDelMes : MonoBehaviour
     public void ListarVentas()
     {
         LimpiarListaVentas();
+        InicializarPaginacion(importesActuales.Count);
 
         if (importesActuales.Count == 0)
         {
             RespuestaConsulta("0 Ventas encontradas.");
+            botonPaginaAnterior.interactable = botonPaginaSiguiente.interactable = false;
+            ActualizarTextoPaginacion();
             return;
         }
-        InicializarPaginacion(importesActuales.Count);
+        RespuestaConsulta("");
         ActualizarPagina();
     }
 
@@ -191,13 +194,13 @@ public class ReporteDelMes : MonoBehaviour
 
     public void SiguientePagina()
     {
-        paginacion.SiguientePagina();
+        paginacion?.SiguientePagina();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
-        paginacion.PaginaAnterior();
+        paginacion?.PaginaAnterior();
         ActualizarPagina();
     }
 
