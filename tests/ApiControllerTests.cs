@@ -130,6 +130,28 @@ public class ApiControllerTests : IDisposable
     }
 
     [Fact]
+    public void ProveedoresSinExitoOConRespuestaQueNoEsJsonQuitanLaCargaYAvisan()
+    {
+        string url = DataManager.DEFAULT_API;
+        DataManager.DEFAULT_API = url + "/otra";
+        api.ListarProveedores();
+        Correr();
+        Assert.Equal(new[] { "OffCargaScreen" }, eventos);
+        Assert.StartsWith("Ruta desconocida: /otra/api/", Assert.Single(modal));
+
+        DataManager.DEFAULT_API = ServidorDePrueba.IniciarSinJson(out var sinJson);
+        datos.tareasPendientes = 2;
+        api.TraerProveedoresPorProducto(1);
+        api.AgregarOModificarProveedor(new AgregarOModificarProveedorViewModel());
+        api.ListarProveedores();
+        Correr();
+        sinJson.Close();
+        Assert.Equal(4, eventos.Count(e => e == "OffCargaScreen"));
+        Assert.Equal(3, modal.Count(m => m.StartsWith("Error ")));
+        Assert.Equal(1, datos.tareasPendientes);
+    }
+
+    [Fact]
     public void SinRespuestaDelBackEndLaModalAvisaElError()
     {
         DataManager.DEFAULT_API = "http://localhost:" + ServidorDePrueba.PuertoLibre();

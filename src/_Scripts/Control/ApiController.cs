@@ -200,12 +200,12 @@ public partial class ApiController : MonoBehaviour
 
         yield return request.SendWebRequest();
 
-        JSONNode response = JSON.Parse(request.downloadHandler.text);
-
         DataManager.Instance.proveedoresProductoConsultados.Clear();
 
         try
         {
+            JSONNode response = JSON.Parse(request.downloadHandler.text);
+
             if (!response["success"].AsBool)
             {
                 OffCargaScreen.Raise();
@@ -254,10 +254,10 @@ public partial class ApiController : MonoBehaviour
 
         yield return request.SendWebRequest();
 
-        JSONNode response = JSON.Parse(request.downloadHandler.text);
-
         try
         {
+            JSONNode response = JSON.Parse(request.downloadHandler.text);
+
             if (!response["success"].AsBool)
             {
                 OffCargaScreen.Raise();
@@ -295,14 +295,16 @@ public partial class ApiController : MonoBehaviour
 
         yield return request.SendWebRequest();
 
-        JSONNode response = JSON.Parse(request.downloadHandler.text);
-
         DataManager.Instance.proveedores.Clear();
 
         try
         {
+            JSONNode response = JSON.Parse(request.downloadHandler.text);
+
             if (!response["success"].AsBool)
             {
+                OffCargaScreen.Raise();
+
                 Modal.Raise((string)response["error"]);
 
                 yield break;
