@@ -36,6 +36,11 @@ public class FormulariosTests
             "InpunfieldConCalculo.AsignarSumatoria", "ver InpunfieldConCalculo.Monto",
             "InpunfieldConCalculo.valorRef.SetFloat 0", "InpunfieldConCalculo.CalcularProcentageConMonto");
         Assert.Equal("Monto: 2345.6\n= 2345.55\nPorcentaje: 20\n= 1234.5\nMonto: 13579.5\n[Error] El valor de referencia es cero o negativo.\n", s);
+
+        s = e.Correr("InpunfieldConCalculo.valores.1.SetFloat 1234.25", "InpunfieldConCalculo.AsignarSumatoria", "InpunfieldConCalculo.valor.GetFloat",
+            "InpunfieldConCalculo.valorRef.SetFloat 12345", "InpunfieldConCalculo.Porcentaje = 0", "InpunfieldConCalculo.CalcularMontoConProcentageIngresado",
+            "ver InpunfieldConCalculo.Monto", "InpunfieldConCalculo.valor.GetFloat");
+        Assert.Equal("= 13579.25\nMonto: 0\n= 0.0\n", s);
     }
 
     [Fact]
@@ -48,6 +53,7 @@ public class FormulariosTests
             fila + "PrecioUnitario_Input = 3500", fila + "Cantidad_Input = 4", fila + "Descuento_Porcentaje_Input = 10", "ver FacturaHandler");
         Assert.Contains("NetoText: 12.600\nDescuentosText: 1.400\nIvaText: 2.394\nTotalText: 14.994\n", s);
         Assert.Contains("fila: 1 |  |  |  | 3.500 | 10,00 | 4 | 12.600 | Bodega", s);
+        Assert.Contains("| 3.500 | 10,00 | 1 | 3.150 |", e.Correr(fila + "Cantidad_Input = 0", "ver FacturaHandler.FilasTransform", fila + "Cantidad_Input = 4"));
 
         s = e.Correr(fila + "UpdateDescuento 700", fila + "CodProveedor_Input = 5w30-4l", fila + "Buscar.onClick.Invoke",
             fila + "Ubicacion = Sala de ventas", "ver FacturaHandler.FilasTransform", fila + "ObtenerIdUbicacionSeleccionada", "ver " + fila + "ItemAsociado.Codigo");

@@ -62,6 +62,7 @@ public class ReglasTests
         string log = File.ReadAllText(Path.Combine(ruta, "crash_log.txt"));
         Assert.Contains("== INICIO DE SESIÓN", log);
         Assert.Contains("Error: falla de prueba", log);
+        Assert.Equal(log.IndexOf("falla de prueba"), log.LastIndexOf("falla de prueba"));
         Assert.Contains("Exception: InvalidOperationException: excepcion de prueba", log);
         Assert.DoesNotContain("mensaje normal", log);
         Assert.DoesNotContain("despues de destruir", log);

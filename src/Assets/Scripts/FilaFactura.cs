@@ -222,7 +222,7 @@ public class FilaFactura : MonoBehaviour
   {
     if (int.TryParse(text, out int nuevaCantidad))
     {
-      cantidadItem = nuevaCantidad;
+      cantidadItem = Mathf.Max(1, nuevaCantidad); // evitar que la cantidad baje de 1
       Cantidad_Input.text = cantidadItem.ToString();
 
 

@@ -9,7 +9,6 @@ public class LoggerPersistente : MonoBehaviour
     {
         rutaArchivo = Path.Combine(Application.persistentDataPath, "crash_log.txt");
 
-        Application.logMessageReceived += RegistrarLog;
         Application.logMessageReceivedThreaded += RegistrarLog;
 
         EscribirLog("== INICIO DE SESIÓN - " + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " ==");
@@ -37,7 +36,6 @@ public class LoggerPersistente : MonoBehaviour
 
     void OnDestroy()
     {
-        Application.logMessageReceived -= RegistrarLog;
         Application.logMessageReceivedThreaded -= RegistrarLog;
     }
 }

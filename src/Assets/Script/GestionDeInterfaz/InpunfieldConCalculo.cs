@@ -18,7 +18,7 @@ public class InpunfieldConCalculo : MonoBehaviour
     public void AsignarSumatoria()
     {
         Monto.text = FormatNumber(SumatoriaFloatSO());
-        UpdateSOValue();
+        GuardarValorEnSO(SumatoriaFloatSO());
     }
 
     public float SumatoriaFloatSO()
@@ -42,7 +42,7 @@ public class InpunfieldConCalculo : MonoBehaviour
         {
             enteredPercentage /= 100; // Convertir de porcentaje a valor entre 0 y 1
 
-            if (enteredPercentage > 0)
+            if (enteredPercentage >= 0)
             {
                 float baseAmount = valorRef.GetFloat();
                 float result = enteredPercentage * baseAmount;

@@ -36,6 +36,11 @@ public class LoginHandler : MonoBehaviour
         }
     }
 
+    private void OnDisable()
+    {
+        showPasswordToggle.onValueChanged.RemoveListener(OnToggleValueChanged);
+    }
+
     void Update()
     {
         if (Input.GetKeyDown(KeyCode.Return)) //Enter del teclado normal

@@ -54,6 +54,11 @@ public class ModalAdmin : MonoBehaviour
         Password_field.SetInput("");
     }
 
+    private void OnDisable()
+    {
+        showPasswordToggle.onValueChanged.RemoveListener(OnToggleValueChanged);
+    }
+
     void Update()
     {
         if (Input.GetKeyDown(KeyCode.Return)) //Enter del teclado normal
