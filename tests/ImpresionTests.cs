@@ -4,6 +4,7 @@
 // Los HTML y CSV se escriben bajo Application.persistentDataPath con las cifras de los datos.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -136,6 +137,13 @@ public class ImpresionTests : IDisposable
         Assert.Equal(dias.Length + 4, csv.Length);
         Assert.Equal(total, decimal.Parse(csv[dias.Length + 1].Split(',').Last()));
         Assert.Equal(total - retiros, decimal.Parse(csv[dias.Length + 2].Split(',').Last()));
+
+        // Con coma decimal en la cultura del equipo, los montos con decimales no abren columnas.
+        CultureInfo cultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("es-CL");
+        try { e.Componente<PrinterSelector>().GenerarExcelReporteMensual(new List<TotalesRecaudadosPorDiaViewModel> { new TotalesRecaudadosPorDiaViewModel { Fecha = hoy, Efectivo = 1500.5m, TotalRecaudado = 1500.5m } }, 0.5m); }
+        finally { CultureInfo.CurrentCulture = cultura; }
+        Assert.All(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "ReporteMensual.csv")), l => Assert.Equal(8, l.Split(',').Length));
     }
 
     [Fact]

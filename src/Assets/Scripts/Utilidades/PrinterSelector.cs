@@ -271,9 +271,9 @@ public class PrinterSelector : MonoBehaviour
         printDocument.PrintPage += (sender, e) =>
         {
             // Fuente
-            Font font = new Font("Courier New", 12, FontStyle.Bold);
-            Font fontCode = new Font("Courier New", 12, FontStyle.Bold);
-            Font fontSmall = new Font("Courier New", 10, FontStyle.Bold);
+            using Font font = new Font("Courier New", 12, FontStyle.Bold);
+            using Font fontCode = new Font("Courier New", 12, FontStyle.Bold);
+            using Font fontSmall = new Font("Courier New", 10, FontStyle.Bold);
 
             // Medir el tamaño del texto del título
             SizeF tituloSize = e.Graphics.MeasureString(titulo, font);
@@ -293,7 +293,7 @@ public class PrinterSelector : MonoBehaviour
             };
 
             // Generar el código de barras
-            Bitmap barcodeBitmap = barcodeWriter.Write(codigoFleje);
+            using Bitmap barcodeBitmap = barcodeWriter.Write(codigoFleje);
 
             // Medir el texto de la tabla
             SizeF codigoFlejeSize = e.Graphics.MeasureString(codigoFleje, fontCode);
@@ -1854,12 +1854,12 @@ public class PrinterSelector : MonoBehaviour
 
         foreach (var dia in ventas)
         {
-            csv.AppendLine($"{dia.Fecha:dd/MM/yyyy},{dia.Efectivo},{dia.TarjetaDebito},{dia.TarjetaCredito},{dia.TransferenciaBancaria},{dia.Cheque},{dia.CuentaCorriente},{dia.TotalRecaudado}");
+            csv.AppendLine(FormattableString.Invariant($"{dia.Fecha:dd/MM/yyyy},{dia.Efectivo},{dia.TarjetaDebito},{dia.TarjetaCredito},{dia.TransferenciaBancaria},{dia.Cheque},{dia.CuentaCorriente},{dia.TotalRecaudado}"));
         }
         var totalMensual = ventas.Sum(v => v.TotalRecaudado);
         var totalNeto = totalMensual - totalRetiros;
-        csv.AppendLine($"TOTALES,{ventas.Sum(v => v.Efectivo)},{ventas.Sum(v => v.TarjetaDebito)},{ventas.Sum(v => v.TarjetaCredito)},{ventas.Sum(v => v.TransferenciaBancaria)},{ventas.Sum(v => v.Cheque)},{ventas.Sum(v => v.CuentaCorriente)},{totalMensual}");
-        csv.AppendLine($"TOTAL MENSUAL (menos retiros),,,,,,,{totalNeto}");
+        csv.AppendLine(FormattableString.Invariant($"TOTALES,{ventas.Sum(v => v.Efectivo)},{ventas.Sum(v => v.TarjetaDebito)},{ventas.Sum(v => v.TarjetaCredito)},{ventas.Sum(v => v.TransferenciaBancaria)},{ventas.Sum(v => v.Cheque)},{ventas.Sum(v => v.CuentaCorriente)},{totalMensual}"));
+        csv.AppendLine(FormattableString.Invariant($"TOTAL MENSUAL (menos retiros),,,,,,,{totalNeto}"));
 
         string fileName = $"ReporteMensual.csv";
         string filePath = Path.Combine(Application.persistentDataPath, fileName);
@@ -1948,15 +1948,15 @@ public class PrinterSelector : MonoBehaviour
             int cantidad = grupo.Sum(i => i.Cantidad);
             decimal valorTotal = grupo.Sum(i => i.ValorTotal);
 
-            csv.AppendLine($"{contador},{categoria},{cantidad},{valorTotal}");
+            csv.AppendLine(FormattableString.Invariant($"{contador},{categoria},{cantidad},{valorTotal}"));
             contador++;
         }
 
         csv.AppendLine($",,,");
-        csv.AppendLine($",Total Productos,,{totalProductos}");
-        csv.AppendLine($",Total Servicios,,{totalServicios}");
-        csv.AppendLine($",Total Cargos Extra,,{totalCargos}");
-        csv.AppendLine($",TOTAL GENERAL,,{totalGeneral}");
+        csv.AppendLine(FormattableString.Invariant($",Total Productos,,{totalProductos}"));
+        csv.AppendLine(FormattableString.Invariant($",Total Servicios,,{totalServicios}"));
+        csv.AppendLine(FormattableString.Invariant($",Total Cargos Extra,,{totalCargos}"));
+        csv.AppendLine(FormattableString.Invariant($",TOTAL GENERAL,,{totalGeneral}"));
 
         string fileName = $"Resumen_Ventas_Categorias_{DateTime.Now:yyyyMMdd_HHmm}.csv";
         string filePath = Path.Combine(Application.persistentDataPath, fileName);
