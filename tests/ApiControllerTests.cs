@@ -132,8 +132,7 @@ public class ApiControllerTests : IDisposable
     [Fact]
     public void ProveedoresSinExitoOConRespuestaQueNoEsJsonQuitanLaCargaYAvisan()
     {
-        string url = DataManager.DEFAULT_API;
-        DataManager.DEFAULT_API = url + "/otra";
+        DataManager.DEFAULT_API += "/otra";
         api.ListarProveedores();
         Correr();
         Assert.Equal(new[] { "OffCargaScreen" }, eventos);

@@ -17,8 +17,9 @@ public class InpunfieldConCalculo : MonoBehaviour
 
     public void AsignarSumatoria()
     {
-        Monto.text = FormatNumber(SumatoriaFloatSO());
-        GuardarValorEnSO(SumatoriaFloatSO());
+        float sumatoria = SumatoriaFloatSO();
+        Monto.text = FormatNumber(sumatoria);
+        GuardarValorEnSO(sumatoria);
     }
 
     public float SumatoriaFloatSO()
