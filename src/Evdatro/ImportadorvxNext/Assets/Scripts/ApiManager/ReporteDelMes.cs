@@ -141,7 +141,7 @@ public class ReporteDelMes : MonoBehaviour
             ActualizarTextoPaginacion();
             return;
         }
-        RespuestaConsulta("");
+        OutConsultaText.text = "";
         ActualizarPagina();
     }
 
